@@ -213,7 +213,7 @@ namespace DORLERO
 		private int script_cnt = 0;
 		private int script_cnt_all = 0;
 		private int gen_file_count = 0;
-		private velriRio.Encrypt m_pwd = (velriRio.Encrypt)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("0E6B2498-F84E-45C3-8E62-4189120A2B94")));
+		private velriRio.Encrypt m_pwd = new velriRio.Encrypt();
 		private XmlDocument m_extXml = new XmlDocument();
 		public int lhWnd = 0;
 		private velriRio.Unzip m_cUnzip = null;
@@ -239,7 +239,7 @@ namespace DORLERO
 			AGPVars.ProductRevisionVersion = buildVersion.ToString();
 			AGPVars.ProjectFileVersion = AGPVars.ProductVersion;
 			AGPVars.TemplateVersion = AGPVars.ProductVersion;
-			m_cUnzip = (velriRio.Unzip)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("32BB3BA8-94F1-45E0-8952-1B99960EB5CA")));
+			m_cUnzip = new velriRio.UnzipClass();
 			AGPVars.ProjectType = "ASP.NET";
 			AGPVars.ProjectExt = "nrp";
 			AGPVars.ProductCode = "ASRX";
@@ -273,7 +273,7 @@ namespace DORLERO
 			AGPVars.PROJ = new AGPProject();
 			LoadBootstrapSettings();
 			LoadDefault();
-			AGPVars.EWSQL = (garretia.ewSQL)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("AFD528EE-2880-49D1-9FE8-6F292D656A54")));
+			AGPVars.EWSQL = new ewsqlx2.ewSQL();
 		}
 
 		private void LoadBootstrapSettings()

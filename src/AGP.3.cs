@@ -17,9 +17,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Newtonsoft.Json;
 using System.Runtime.InteropServices;
-using DBVerMgr;
-using ewlib;
-using ewconvert3;
 using LibGit2Sharp;
 
 namespace DORLERO
@@ -403,9 +400,7 @@ namespace DORLERO
         /// </summary>
         private List<string> MatchNewNames(string caption, string title, string leftColumnCaption, string rightColumnCaption, List<string> newNameList, List<string> oldNameList)
         {
-            // The form is created through COM from its class ID and cast to ewUtils.MappingForm.
-            // Instantiating a class ID that is not registered throws.
-            ewUtils.MappingForm f = (ewUtils.MappingForm)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("3812714B-B340-4A0D-9D49-FB136DD413CE")));
+            ewUtils.MappingForm f = new ewUtils.MappingForm();
             f.Caption = caption;
             f.Title = title;
             f.LeftColumnCaption = leftColumnCaption;

@@ -12,42 +12,8 @@ using System.Text.RegularExpressions;
 
 namespace DORLERO
 {
-	[ClassInterface(ClassInterfaceType.AutoDual)]
-	public class AGP
+	public partial class AGP
 	{
-		#region BEGIN PRIVATES
-
-		private List<string> objNodeJsScript;
-		private List<string> ExceptionFileList;
-		private string sUserfile;
-		private int script_cnt;		// Total script generated
-		private int script_cnt_all;	// Total scripts generated for non-sub-script
-		private int gen_file_count;	// total files generated (include removed old files)
-		private List<string> FileCacheList; // list of files generate from cache
-		#endregion END PRIVATES
-
-		#region BEGIN PUBLICS
-
-		public AGPProject Project { get; set; }
-
-		public int DBCnt {
-			get { return Project.DBCnt; }
-		}
-
-		public AGPExtensions Extensions {
-			get { return Project.Extensions; }
-		}
-
-		public string ProjErr {
-			get { return Project.ProjErr; }
-			set { Project.ProjErr = value; }
-		}
-
-		public bool Cancelled {
-			get { return Project.Cancelled; }
-			set { Project.Cancelled = value; }
-		}
-
 		public void SaveDefault()
 		{
 			RegistryKey objReg; // Reg object
@@ -528,7 +494,6 @@ namespace DORLERO
 			}
 		}
 
-		#endregion END PUBLICS
 
 		private string LoadSyscodeFile(string sSyscodeFileName) {
 			string sSyscodeScriptFile = common.ProperFolderName(Project.GenCache.CacheFolder) + sSyscodeFileName;

@@ -746,7 +746,7 @@ namespace DORLERO
 
           if (commitId?.ToLower() == "head")
           {
-            gitRepo.Checkout(currentBranch);
+            Commands.Checkout(gitRepo, currentBranch);
           }
           else
           {
@@ -765,12 +765,12 @@ namespace DORLERO
               return false;
             }
 
-            gitRepo.Checkout(commit);
+            Commands.Checkout(gitRepo, commit);
           }
           File.Copy(projBackupFile, projFile, true);
 
           if (commitId?.ToLower() != "head")
-            gitRepo.Checkout(currentBranch);
+            Commands.Checkout(gitRepo, currentBranch);
         }
 
         AGPVars.STATUS.CloseStatus();

@@ -575,7 +575,7 @@ namespace DORLERO
 						string destFileName = GetFileNameByCtrl(Cnl, Tbl.TblVar, string.Empty);
 						string destFolder = GetFolder(outfolder_id, outfolder_str);
 						string destDSN = OutDSN(destFolder, destFileName, testrun);
-						if (OutputFile(destDSN, PaperSpecific: true, LogIt: true, testrun))
+						if (OutputFile(destDSN, Overwrite: true, prompt: true, testrun))
 							rFileCount++;
 					}
 					else
@@ -636,7 +636,7 @@ namespace DORLERO
 									string destFileName = GetFileNameByCtrl(Cnl, tblId, Cht.ChartVar);
 									string destFolder = GetFolder(Cnl.CtrlOFolderID, Cnl.CtrlOFolder);
 									string destDSN = OutDSN(destFolder, destFileName, testrun);
-									if (OutputFile(destDSN, PaperSpecific: true, LogIt: true, testrun))
+									if (OutputFile(destDSN, Overwrite: true, prompt: true, testrun))
 										rFileCount++;
 								}
 								else
@@ -704,7 +704,7 @@ namespace DORLERO
 								string destFileName = GetFileNameByCtrl(Cnl, tblId, Fld.FldParm);
 								string destFolder = GetFolder(Cnl.CtrlOFolderID, Cnl.CtrlOFolder);
 								string destDSN = OutDSN(destFolder, destFileName, testrun);
-								if (OutputFile(destDSN, PaperSpecific: true, LogIt: true, testrun))
+								if (OutputFile(destDSN, Overwrite: true, prompt: true, testrun))
 									rFileCount++;
 							}
 							else

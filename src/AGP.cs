@@ -3,8 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Xml;
-using ewlib;
-using EW.DBEngine;
 
 namespace DORLERO
 {

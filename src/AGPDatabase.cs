@@ -274,7 +274,7 @@ namespace DORLERO
                     AGPVars.PROJ.GetMenuItemByTableName("Table", OldName).MenuUrl = NewName;
                 }
                 //ew11.5 rename in custom script
-                AGPVars.m_CustomScripts.Change(OldName, NewName);
+                AGPVars.PROJ.ChangeScript(OldName, NewName);
 
                 return true;
             }
@@ -305,7 +305,7 @@ namespace DORLERO
                 return _Tables.Remove(t);
             }
         }
-        public int LoadDb(string sDbName, string sDbType, string sPath, string sPhyPath, bool bUseServerMapPath, string sConnStr, string sSchema, string sHost, string sPort, string sUID, string sPwd, string sSID, string sMethod, string sUrl, string sEncoding, string sTableName, string sProjTableName)
+        public int LoadDb(string sDbName, string sDbType, string sPath, string sPhyPath, bool bUseServerMapPath, string sConnStr, string sSchema, string sHost, string sPort, string sUID, string sPwd, string sSID, string sMethod, string sUrl, string sEncoding, string sTableName = "", string sProjTableName = "")
         {
             switch (sDbType.ToUpperInvariant())
             {

@@ -65,7 +65,7 @@ namespace DORLERO {
 			this.ProjErr = "";
 			LinkDB.DBID = Name;
 			LinkDB.DBSeq = this.LinkDBs.Count + 1;
-			m_curDBSeq = DB.DBSeq;
+			m_curDBSeq = LinkDB.DBSeq;
 			LinkDBs.Add(LinkDB);
 		}
 

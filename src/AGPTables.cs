@@ -26,5 +26,15 @@ namespace DORLERO
         public void SetItem(int Index) { AGPVars.PROJ.DB.SetTableItem(Index); }
         public void SetSeq(int Index) { AGPVars.PROJ.DB.SetTableSeq(Index); }
         internal AGPTables() { }
+        public enum DBMSTypeEnum
+        {
+            dbmsOther = 0, // ODBC, connection strings and others
+            dbmsAccess = 1,
+            dbmsMsSql = 2,
+            dbmsMySql = 3,
+            dbmsPostgreSql = 4,
+            dbmsOracle = 5,
+            dbmsSqlite = 6
+        }
     }
 }
