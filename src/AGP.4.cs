@@ -583,11 +583,6 @@ namespace DORLERO
 			// Load project settings from RCD_Default
 			LoadDefault();
 
-			// Load code base file
-			string sCodeBaseFile = common.LoadRegDefault("CodeBase");
-			if (File.Exists(sCodeBaseFile))
-				Project.CodeBase.Load(sCodeBaseFile);
-
 			// Load project file
 			string fn = projFile;
 			try
@@ -778,6 +773,11 @@ namespace DORLERO
 
 				// Compatibility
 				SetDBDataTypeCompat();
+
+				// Load code base file (into the loaded project, which replaced the one there before)
+				string sCodeBaseFile = common.LoadRegDefault("CodeBase");
+				if (File.Exists(sCodeBaseFile))
+					Project.CodeBase.Load(sCodeBaseFile);
 
 				AGPVars.ProjectFileName = fn;
 			}

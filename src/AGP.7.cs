@@ -656,7 +656,7 @@ namespace DORLERO
         var projExt = common.GetFileExtension(projFile);
         var sFolder = common.GetFilePath(projFile);
 
-        var backupFolder = AGPVars.BackupFolder;
+        var backupFolder = AGPVars.BackupFolder.Replace('\\', Path.DirectorySeparatorChar); // the native git library takes only the platform's separators
         string relPath = GetGitRelPath(projFile);
         // 20170331 support multiple projects in the same folder
         if (IsSubDir(backupFolder, sFolder)) relPath = sFolder.Substring(common.ProperFolderName(backupFolder).Length);
@@ -671,7 +671,8 @@ namespace DORLERO
         using (var gitRepo = new Repository(backupFolder))
         {
           Project._ProjectCommits.Clear();
-          foreach (var commit in gitRepo.Commits.QueryBy(projFileRelPath).Select(x => x.Commit).Take(cnt))
+          // topological order: the git library's file history fails on time order when commits share a second
+          foreach (var commit in gitRepo.Commits.QueryBy(projFileRelPath, new CommitFilter { SortBy = CommitSortStrategies.Topological }).Select(x => x.Commit).Take(cnt))
           {
             var tmpAGPProjectCommit = new AGProjectCommit();
             tmpAGPProjectCommit.CommitId = commit.Id.ToString();
@@ -719,7 +720,7 @@ namespace DORLERO
         var projExt = common.GetFileExtension(projFile);
         var sFolder = common.GetFilePath(projFile);
 
-        var backupFolder = AGPVars.BackupFolder;
+        var backupFolder = AGPVars.BackupFolder.Replace('\\', Path.DirectorySeparatorChar); // the native git library takes only the platform's separators
         string relPath = GetGitRelPath(projFile);
         // 20170331 support multiple projects in the same folder
         if (IsSubDir(backupFolder, sFolder)) relPath = sFolder.Substring(common.ProperFolderName(backupFolder).Length);
@@ -751,7 +752,8 @@ namespace DORLERO
           else
           {
             Commit commit = null;
-            foreach (var c in gitRepo.Commits.QueryBy(projFileRelPath).Select(x => x.Commit))
+            // topological order, as in GetProjectCommits
+            foreach (var c in gitRepo.Commits.QueryBy(projFileRelPath, new CommitFilter { SortBy = CommitSortStrategies.Topological }).Select(x => x.Commit))
             {
               if (c.Id.ToString() == commitId)
               {
@@ -798,7 +800,7 @@ namespace DORLERO
         AGPVars.STATUS.ShowStatus2(lhWnd, capt);
         AGPVars.STATUS.DispStatus("Please wait...");
 
-        var backupFolder = AGPVars.BackupFolder;
+        var backupFolder = AGPVars.BackupFolder.Replace('\\', Path.DirectorySeparatorChar); // the native git library takes only the platform's separators
         common.ForceFolder(backupFolder);
 
         var projName = common.GetFileNameWithoutExtension(projFile);

@@ -913,7 +913,7 @@ namespace DORLERO
                             Project.ProjErr = "Invalid database path.";
                             return;
                         }
-                        text = common.GetFileNameWithoutExtension(sPhyPath);
+                        sDbName = text = common.GetFileNameWithoutExtension(sPhyPath);
                         break;
                     case "SQLITE":
                         if (string.IsNullOrEmpty(sPhyPath))
@@ -921,7 +921,7 @@ namespace DORLERO
                             Project.ProjErr = "Invalid database path.";
                             return;
                         }
-                        text = common.GetFileNameWithoutExtension(sPhyPath);
+                        sDbName = text = common.GetFileNameWithoutExtension(sPhyPath);
                         break;
                     case "ODBC":
                         text = ((!string.IsNullOrEmpty(sDbName)) ? sDbName : "ODBC");

@@ -82,6 +82,8 @@ namespace ewUtils
 		private string Run(string command, string workFolder, bool relay)
 		{
 			bool windows = Path.DirectorySeparatorChar == '\\';
+			if (!windows)
+				command = command.Replace('\\', '/'); // the command lines are Windows ones: a backslash there only separates folders
 			var info = new ProcessStartInfo(windows ? "cmd.exe" : "/bin/sh", (windows ? "/c " : "-c ") + (windows ? command : "'" + command.Replace("'", "'\\''") + "'"))
 			{
 				UseShellExecute = false,

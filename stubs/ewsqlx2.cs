@@ -58,7 +58,9 @@ namespace ewsqlx2
 
 		public void LoadDb(string host, string dbName, string uid, string pwd, int port, string method, string url, string encoding, string quoteChr)
 		{
+			string schema = Schema; // set by the caller before LoadDb; kept through the unload of any earlier connection
 			UnLoadDb();
+			Schema = schema;
 			Error = "";
 			try
 			{
@@ -139,7 +141,7 @@ namespace ewsqlx2
 							if (string.IsNullOrEmpty(typeName))
 								typeName = NameOfType(reader.GetFieldType(i));
 							bool nullable = row == null || !schema.Columns.Contains("AllowDBNull") || !(row["AllowDBNull"] is bool) || (bool)row["AllowDBNull"];
-							int size = row != null && schema.Columns.Contains("ColumnSize") && row["ColumnSize"] != DBNull.Value ? Convert.ToInt32(row["ColumnSize"]) : 0;
+							int size = row != null && schema.Columns.Contains("ColumnSize") && row["ColumnSize"] != DBNull.Value ? Math.Max(Convert.ToInt32(row["ColumnSize"]), 0) : 0;
 							table.Fields.Items.Add(MakeField(reader.GetName(i), typeName, typeName, size, nullable, false, false, false));
 						}
 					}
@@ -252,7 +254,7 @@ namespace ewsqlx2
 				case "smallint": case "int2": case "year": case "smallserial": return unsigned ? 18 : 2;
 				case "int": case "integer": case "int4": case "mediumint": case "serial": return unsigned ? 19 : 3;
 				case "bigint": case "int8": case "bigserial": return unsigned ? 21 : 20;
-				case "float": case "real": case "float4": return 4;
+				case "float": case "real": case "float4": return kind == "SQLITE" ? 5 : 4; // SQLite keeps REAL in 8 bytes
 				case "double": case "double precision": case "float8": return 5;
 				case "decimal": case "numeric": case "dec": return 131;
 				case "money": return 6;

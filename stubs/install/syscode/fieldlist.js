@@ -1,0 +1,1 @@
+<!--## for (var f of tbl.Fields) { ##--><li><!--##=f.FldName##-->: <!--##=f.FldCaption##--></li><!--## } ##-->
