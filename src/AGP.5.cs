@@ -474,6 +474,20 @@ namespace DORLERO
 
 		public string RunScriptFunction(string sName) {
 			string result = string.Empty;
+			bool bNew = (Project.GenCache == null);
+			if (bNew) Project.GenCache = new AGPCache(common.GetFileNameWithoutExtension(Project.Template));
+			string sCacheFolder = common.ProperFolderName(Project.GenCache.CacheFolder);
+			if (File.Exists(sCacheFolder + ScriptFileName("", "json"))) {
+				objNodeJsScript.Clear();
+				SetupNodeJsScript();
+				objNodeJsScript.Add("process.stdout.write(String(" + AGPVars.SystemObjectName + "." + sName + "()));\r\n");
+				string sScriptFile = sCacheFolder + ScriptFileName(sName);
+				SaveDataToFile(sScriptFile, string.Join(string.Empty, objNodeJsScript.ToArray()).Replace("%_cnt%", gen_file_count.ToString()), false);
+				result = AGPVars.STATUS.ExecuteCommand("node \"" + sScriptFile + "\"", common.GetInstallPath() + @"\node").TrimEnd('\r', '\n');
+			} else {
+				Project.ProjErr = "Project not prepared for generation: " + sCacheFolder + ScriptFileName("", "json") + " not found.";
+			}
+			if (bNew) Project.GenCache = null;
 			return result;
 		}
 

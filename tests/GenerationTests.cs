@@ -202,6 +202,19 @@ namespace DORLERO.Tests
 		}
 
 		[Fact]
+		public void RunScriptFunctionReturnsWhatTheSyscodeFunctionReturns()
+		{
+			AGP agp = ShopProject(TemplateCopy());
+			Assert.Equal("", agp.RunScriptFunction("TableNames"));
+			Assert.Contains("not prepared for generation", agp.ProjErr);
+			agp.Project.ProjErr = "";
+			agp.GenCheck();
+			Generate(agp);
+			Assert.Equal("orders,products", agp.RunScriptFunction("TableNames"));
+			Check(agp);
+		}
+
+		[Fact]
 		public void ALanguageFileOfAnotherVersionStopsGenCheck()
 		{
 			string folder = Install.TempFolder();

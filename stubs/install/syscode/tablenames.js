@@ -1,0 +1,1 @@
+<!--##=DB.Tables.map(function (t) { return t.TblName; }).join(",")##-->
