@@ -1103,6 +1103,7 @@ namespace DORLERO
             if (nLoadDB == 0)
             {
                 AGPTable tbl = Project.DB.TableItem(sTableName);
+                tbl.ParseCustomSql(); // source table and field of each field, from the SELECT
                 // First pass: fields that have a source name but lack a source table or field get
                 // them resolved by LoadSourceNames.
                 foreach (AGPField fld in tbl._Fields)

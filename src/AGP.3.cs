@@ -51,6 +51,7 @@ namespace DORLERO
 			// the custom view itself. The loop further down then resyncs them again for the same
 			// source.
 			AGPVars.SyncType = "TABLE"; 
+			SyncList.Clear();
             
             if (SrcTbl.TblType == "CUSTOMVIEW") // Sync Custom View
                 SyncCustom(TableName);
@@ -639,6 +640,7 @@ namespace DORLERO
                                 // bInit true copies type and key from the schema and loads table
                                 // defaults before the fields are added.
                                 CopyTableSchema(ref Tbl, SchemaTbl, true);
+                                Tbl.TblLoaded = true;
                                 foreach (AGPField SchemaFld in SchemaTbl._Fields)
                                 {
                                     if (Tbl.AddField(SchemaFld.FldName))

@@ -581,6 +581,10 @@ namespace DORLERO
                 var STbl = Project.DBSchema.TableItem(i);
                 if (!string.IsNullOrEmpty(TableName) && STbl.TblName != TableName)
                     continue;
+                AddFldCntTmp = 0;
+                ReComFldCntTmp = 0;
+                DropFldCntTmp = 0;
+                IgnoreFldCntTmp = 0;
                 var b = Project.DB.TableExist(STbl.TblName);
                 if (b)
                 {
@@ -595,10 +599,6 @@ namespace DORLERO
                     }
                     if (Tbl.TblType == "TABLE" || Tbl.TblType == "VIEW")
                     {
-                        AddFldCntTmp = 0;
-                        ReComFldCntTmp = 0;
-                        DropFldCntTmp = 0;
-                        IgnoreFldCntTmp = 0;
                         Tbl.TblSchema = STbl.TblSchema;
                         if (Tbl.TblLoaded)
                         {
@@ -1106,6 +1106,7 @@ namespace DORLERO
 
             foreach (var SFld in SrcTbl._Fields)
             {
+                if (SFld.FldIsCustom) continue;
                 var hasFld = Tbl.FieldExist(SFld.FldName);
                 if (hasFld)
                 {

@@ -155,6 +155,19 @@ namespace DORLERO.Tests
 		}
 
 		[Fact]
+		public void LoadCustomViewCopiesTheSourceFieldsSettings()
+		{
+			AGP agp = Sqlite();
+			agp.Project.DB.TableItem("orders").FieldItem("price").FldCaption = "Unit price";
+			agp.Project.DB.TableItem("customers").FieldItem("name").FldCaption = "Customer name";
+			agp.LoadCustomView("cv", "SELECT o.id, o.price, c.name AS customer FROM orders o JOIN customers c ON c.id = o.customer_id", true);
+			Assert.Equal("", agp.ProjErr);
+			AGPTable cv = agp.Project.DB.TableItem("cv");
+			Assert.Equal("Unit price", cv.FieldItem("price").FldCaption);
+			Assert.Equal("Customer name", cv.FieldItem("customer").FldCaption);
+		}
+
+		[Fact]
 		public void ChangeCustomViewToViewTakesViewSchema()
 		{
 			string file = Databases.Sqlite(ShopSqlite);
@@ -252,6 +265,26 @@ namespace DORLERO.Tests
 			Assert.Equal(2, agp.CheckTable("customers"));
 			Assert.Equal(4, agp.CheckDB());
 			Assert.Equal("", agp.ProjErr);
+		}
+
+		[Fact]
+		public void CheckDBCountsEachTablesChangesOnce()
+		{
+			string file = Databases.Sqlite(ShopSqlite);
+			AGP agp = Install.NewAGP();
+			Databases.LoadSqlite(agp, file);
+			// orders: a changed table, an added and a dropped field (3); zones, sorted after it: a new table and its 4 fields (5)
+			Databases.Sqlite(file, "ALTER TABLE orders ADD COLUMN note TEXT; ALTER TABLE orders DROP COLUMN qty; CREATE TABLE zones (a INT, b INT, c INT, d INT)");
+			Assert.Equal(8, agp.CheckDB());
+		}
+
+		[Fact]
+		public void CheckDBFindsNoChangeInAReportOfATableWithACustomField()
+		{
+			AGP agp = Sqlite();
+			Assert.True(agp.LoadCustomField("orders", "total", "price * qty"), agp.ProjErr);
+			Assert.True(agp.LoadReport("order_report", "orders"), agp.ProjErr);
+			Assert.Equal(0, agp.CheckDB());
 		}
 
 		[Fact]

@@ -290,6 +290,21 @@ namespace DORLERO.Tests
 		}
 
 		[Fact]
+		public void ASyncsLogHoldsOnlyItsOwnChanges()
+		{
+			string file;
+			AGP agp = Sqlite(out file);
+			agp.LoadCustomView("order_list", "SELECT * FROM orders", false);
+			Databases.Sqlite(file, "ALTER TABLE orders DROP COLUMN total;");
+			WithInput("", () => agp.SyncTable("orders"));
+			Assert.Contains("DELETED : (Field) orders->total", Log(agp));
+			System.Threading.Thread.Sleep(1000); // the log is named by the second
+			WithInput("", () => agp.SyncTable("order_list"));
+			Assert.Contains("DELETED : (Field) order_list->total", Log(agp));
+			Assert.DoesNotContain("orders->total", Log(agp));
+		}
+
+		[Fact]
 		public void SyncReportFollowsItsSource()
 		{
 			string file;
@@ -344,6 +359,18 @@ namespace DORLERO.Tests
 			Assert.Equal("Total", sales.FieldItem("total").FldCaption);
 		}
 	
+		[Fact]
+		public void SynchronizeDBLoadsAnAddedTable()
+		{
+			string file;
+			AGP agp = Sqlite(out file);
+			Databases.Sqlite(file, "CREATE TABLE authors (id INTEGER PRIMARY KEY, name TEXT);");
+			WithInput("", () => agp.SynchronizeDB(false));
+			Assert.Equal(new[] { "id", "name" }, Fields(agp.Project.DB.TableItem("authors")));
+			Assert.True(agp.Project.DB.TableItem("authors").TblLoaded);
+			Assert.Equal(0, agp.CheckDB());
+		}
+
 		[Fact]
 		public void SynchronizeDBAlsoRereadsLinkTables()
 		{
