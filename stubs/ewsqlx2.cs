@@ -51,6 +51,8 @@ namespace ewsqlx2
 		{
 			get
 			{
+				if (conn == null)
+					throw new InvalidOperationException(Error); // the failed load's reason
 				string sql = kind == "MYSQL" ? "SHOW DATABASES" : kind == "POSTGRESQL" ? "SELECT datname FROM pg_database WHERE NOT datistemplate ORDER BY datname" : "";
 				return string.Join("\r\n", sql == "" ? new List<string> { dbName } : Query(sql).Select(r => Convert.ToString(r[0])));
 			}
@@ -131,13 +133,16 @@ namespace ewsqlx2
 				using (DbCommand cmd = conn.CreateCommand())
 				{
 					cmd.CommandText = sql;
-					using (DbDataReader reader = cmd.ExecuteReader(CommandBehavior.SchemaOnly))
+					using (DbDataReader reader = cmd.ExecuteReader(kind == "SQLITE" ? CommandBehavior.Default : CommandBehavior.SchemaOnly))
 					{
 						DataTable schema = reader.GetSchemaTable();
+						bool hasRow = kind == "SQLITE" && reader.Read();
 						for (int i = 0; i < reader.FieldCount; i++)
 						{
 							DataRow row = schema != null && i < schema.Rows.Count ? schema.Rows[i] : null;
 							string typeName = reader.GetDataTypeName(i);
+							if (string.IsNullOrEmpty(typeName) && hasRow) // SQLite declares no type for an expression: the value in the first row types it
+								typeName = StorageClassOf(reader.GetValue(i));
 							if (string.IsNullOrEmpty(typeName))
 								typeName = NameOfType(reader.GetFieldType(i));
 							bool nullable = row == null || !schema.Columns.Contains("AllowDBNull") || !(row["AllowDBNull"] is bool) || (bool)row["AllowDBNull"];
@@ -192,28 +197,29 @@ namespace ewsqlx2
 			}
 			else if (kind == "MYSQL")
 			{
-				foreach (object[] r in Query("SELECT COLUMN_NAME, DATA_TYPE, COLUMN_TYPE, CHARACTER_MAXIMUM_LENGTH, NUMERIC_PRECISION, IS_NULLABLE, COLUMN_KEY, EXTRA FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = @schema AND TABLE_NAME = @table ORDER BY ORDINAL_POSITION", dbName, table))
+				List<object[]> rows = Query("SELECT COLUMN_NAME, DATA_TYPE, COLUMN_TYPE, CHARACTER_MAXIMUM_LENGTH, NUMERIC_PRECISION, IS_NULLABLE, COLUMN_KEY, EXTRA FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = @schema AND TABLE_NAME = @table ORDER BY ORDINAL_POSITION", dbName, table);
+				int keys = rows.Count(r => Convert.ToString(r[6]) == "PRI");
+				foreach (object[] r in rows)
 				{
 					string columnType = Convert.ToString(r[2]);
 					long size = r[3] != DBNull.Value ? Convert.ToInt64(r[3]) : r[4] != DBNull.Value ? Convert.ToInt64(r[4]) : SizeOf(columnType);
 					ewSQLField f = MakeField(Convert.ToString(r[0]), Convert.ToString(r[1]), columnType, (int)Math.Min(size, int.MaxValue), Convert.ToString(r[5]) == "YES",
-						Convert.ToString(r[6]) == "PRI", Convert.ToString(r[7]).Contains("auto_increment"), Convert.ToString(r[6]) == "PRI" || Convert.ToString(r[6]) == "UNI");
+						Convert.ToString(r[6]) == "PRI", Convert.ToString(r[7]).Contains("auto_increment"), (Convert.ToString(r[6]) == "PRI" && keys == 1) || Convert.ToString(r[6]) == "UNI");
 					fields.Items.Add(f);
 				}
 			}
 			else
 			{
-				var keys = new Dictionary<string, string>();
-				foreach (object[] r in Query("SELECT kcu.column_name, tc.constraint_type, tc.constraint_name FROM information_schema.table_constraints tc JOIN information_schema.key_column_usage kcu ON kcu.constraint_name = tc.constraint_name AND kcu.table_schema = tc.table_schema AND kcu.table_name = tc.table_name WHERE tc.table_schema = @schema AND tc.table_name = @table AND tc.constraint_type IN ('PRIMARY KEY', 'UNIQUE')", CurrentSchema(), table))
-					keys[Convert.ToString(r[0])] = Convert.ToString(r[1]) == "PRIMARY KEY" || !keys.ContainsKey(Convert.ToString(r[0])) ? Convert.ToString(r[1]) : keys[Convert.ToString(r[0])];
+				// column, constraint type, constraint name; a column is unique when a constraint holds it alone
+				List<object[]> keys = Query("SELECT kcu.column_name, tc.constraint_type, tc.constraint_name FROM information_schema.table_constraints tc JOIN information_schema.key_column_usage kcu ON kcu.constraint_name = tc.constraint_name AND kcu.table_schema = tc.table_schema AND kcu.table_name = tc.table_name WHERE tc.table_schema = @schema AND tc.table_name = @table AND tc.constraint_type IN ('PRIMARY KEY', 'UNIQUE')", CurrentSchema(), table);
 				foreach (object[] r in Query("SELECT column_name, data_type, udt_name, character_maximum_length, numeric_precision, is_nullable, column_default, is_identity FROM information_schema.columns WHERE table_schema = @schema AND table_name = @table ORDER BY ordinal_position", CurrentSchema(), table))
 				{
 					string name = Convert.ToString(r[0]);
-					string key;
-					keys.TryGetValue(name, out key);
+					List<object[]> own = keys.Where(k => Convert.ToString(k[0]) == name).ToList();
+					bool unique = own.Any(k => keys.Count(o => Equals(o[2], k[2])) == 1);
 					long size = r[3] != DBNull.Value ? Convert.ToInt64(r[3]) : r[4] != DBNull.Value ? Convert.ToInt64(r[4]) : SizeOf(Convert.ToString(r[2]));
 					bool autoIncrement = Convert.ToString(r[6]).StartsWith("nextval(") || Convert.ToString(r[7]) == "YES";
-					fields.Items.Add(MakeField(name, Convert.ToString(r[1]), Convert.ToString(r[2]), (int)size, Convert.ToString(r[5]) == "YES", key == "PRIMARY KEY", autoIncrement, key != null));
+					fields.Items.Add(MakeField(name, Convert.ToString(r[1]), Convert.ToString(r[2]), (int)size, Convert.ToString(r[5]) == "YES", own.Any(k => Convert.ToString(k[1]) == "PRIMARY KEY"), autoIncrement, unique));
 				}
 			}
 			return fields;
@@ -296,6 +302,12 @@ namespace ewsqlx2
 		{
 			Match m = Regex.Match(t, @"\((\d+)");
 			return m.Success ? int.Parse(m.Groups[1].Value) : 0;
+		}
+
+		// SQLite's storage class of a value
+		private static string StorageClassOf(object value)
+		{
+			return value is long ? "integer" : value is double ? "real" : value is byte[] ? "blob" : value is string ? "text" : "";
 		}
 
 		private static string NameOfType(Type type)

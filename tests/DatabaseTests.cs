@@ -88,15 +88,18 @@ namespace DORLERO.Tests
 		}
 
 		[Theory]
-		[InlineData("MYSQL")]
-		[InlineData("POSTGRESQL")]
-		public void LoadDatabaseNamesListsServerDatabases(string type)
+		[InlineData("MYSQL", "Access denied")]
+		[InlineData("POSTGRESQL", "password authentication failed")]
+		public void LoadDatabaseNamesListsServerDatabases(string type, string refused)
 		{
 			string name = type == "MYSQL" ? Databases.MySql(ShopMySql) : Databases.Postgres(ShopPostgres);
 			AGP agp = Install.NewAGP();
-			string names = agp.LoadDatabaseNames(type, "127.0.0.1", type == "MYSQL" ? "3306" : "5432", Databases.User, Databases.Password, "", "", "", "");
+			string port = type == "MYSQL" ? "3306" : "5432";
+			string names = agp.LoadDatabaseNames(type, "127.0.0.1", port, Databases.User, Databases.Password, "", "", "", "");
 			Assert.Equal("", agp.ProjErr);
 			Assert.Contains(name, names.Split(new[] { "\r\n" }, StringSplitOptions.None));
+			Assert.Equal("", agp.LoadDatabaseNames(type, "127.0.0.1", port, Databases.User, "wrong", "", "", "", ""));
+			Assert.Contains(refused, agp.ProjErr);
 		}
 
 		[Fact]
@@ -218,6 +221,21 @@ namespace DORLERO.Tests
 		}
 
 		[Fact]
+		public void SqliteExpressionsAreTypedByTheValueInTheFirstRow()
+		{
+			AGP agp = Sqlite(ShopSqlite + "INSERT INTO customers VALUES (1, 'Ann', NULL); INSERT INTO orders VALUES (1, 1, 2.5, 3);");
+			agp.LoadCustomView("cv", "SELECT c.id, price * qty AS total, length(name) AS len, name || '!' AS shout FROM orders o JOIN customers c ON c.id = o.customer_id", false);
+			Assert.Equal("", agp.ProjErr);
+			AGPTable cv = agp.Project.DB.TableItem("cv");
+			Assert.Equal((int)AGPVars.DataTypeEnum.adDouble, cv.FieldItem("total").FldType);
+			Assert.Equal((int)AGPVars.DataTypeEnum.adInteger, cv.FieldItem("len").FldType);
+			Assert.Equal(ControlType.Str, AGPVars.GetFieldType(cv.FieldItem("shout").FldType));
+			Assert.DoesNotContain("LIKE", agp.FldSrchOprs(cv.FieldItem("len").FldType));
+			agp.LoadCustomView("none", "SELECT length(name) AS len FROM customers WHERE id = 0", false);
+			Assert.Equal(ControlType.Str, AGPVars.GetFieldType(agp.Project.DB.TableItem("none").FieldItem("len").FldType));
+		}
+
+		[Fact]
 		public void CustomFieldWithBadSqlIsNotAdded()
 		{
 			AGP agp = Sqlite();
@@ -334,6 +352,25 @@ namespace DORLERO.Tests
 			Assert.False(seq.FldReq);
 			Assert.True(lines.FieldItem("note").FldReq);
 			Assert.True(lines.FieldItem("note").FldAdd);
+		}
+
+		[Theory]
+		[InlineData("MYSQL")]
+		[InlineData("POSTGRESQL")]
+		public void OnlyAKeyOrUniqueConstraintOfOneColumnMakesItUnique(string type)
+		{
+			string sql = "CREATE TABLE order_lines (order_id INTEGER, line INTEGER, code VARCHAR(5) UNIQUE, PRIMARY KEY (order_id, line))";
+			AGP agp = Install.NewAGP();
+			if (type == "MYSQL")
+				Databases.LoadMySql(agp, Databases.MySql(sql));
+			else
+				Databases.LoadPostgres(agp, Databases.Postgres(sql));
+			Assert.Equal("", agp.ProjErr);
+			AGPTable lines = agp.Project.DB.TableItem("order_lines");
+			Assert.True(lines.FieldItem("line").FldIsPrimaryKey);
+			Assert.False(lines.FieldItem("order_id").FldUniqueIdx);
+			Assert.False(lines.FieldItem("line").FldUniqueIdx);
+			Assert.True(lines.FieldItem("code").FldUniqueIdx);
 		}
 
 		[Fact]
