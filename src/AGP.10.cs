@@ -834,7 +834,8 @@ namespace DORLERO
                             } else {
                                 common.ForceFolder(outdsn);
                             }
-                            foreach (string fil in Directory.GetFiles(infolder)) File.Copy(fil, Path.Combine(outdsn, Path.GetFileName(fil)), true);
+                            if (Directory.Exists(infolder))
+                                foreach (string fil in Directory.GetFiles(infolder)) File.Copy(fil, Path.Combine(outdsn, Path.GetFileName(fil)), true);
                         }
                         else if (Ctrl.CtrlIFiles == "*") { // Copy all files and folders
                             if (AGPVars.STATUS.StatusIsCancelled())

@@ -140,13 +140,13 @@ namespace DORLERO
 
 			// Maps each source table name in the link database to the project table name it was
 			// loaded as, so the sync can reload each one under the name the project already uses.
-			// Two project tables linked to the same source table would make Dictionary.Add throw.
+			// Where two project tables link the same source table, the first one is kept.
 			Dictionary<string, string> LinkedTables = new Dictionary<string, string>();
 
 			//save linked tables
 			foreach (AGPTable t in Project.DB._Tables)
 			{
-				if (t.TblType == "LINKTABLE" && t.LinkDBID == sDbID)
+				if (t.TblType == "LINKTABLE" && t.LinkDBID == sDbID && !LinkedTables.ContainsKey(t.LinkTableName))
 				{
 					LinkedTables.Add(t.LinkTableName, t.TblName);
 				}

@@ -913,11 +913,10 @@ namespace DORLERO
 
             // Delete fields which are not synchronized
             List<string> strFieldList = new List<string>();
-            // This deletion step runs after the failure branch as well, with whatever FldSync
-            // values the fields already carry.
+            // Only after a successful load, since the failure branch leaves FldSync as it was.
             foreach (AGPField Fld in Tbl._Fields)
             {
-                if (!Fld.FldSync)
+                if (!Fld.FldSync && i == 0)
                 {
                     AddSyncItem("D", "Field", Tbl.TblName, Fld.FldName, "Delete field");
                     strFieldList.Add(Fld.FldName);
@@ -966,7 +965,8 @@ namespace DORLERO
                 // Group link tables by ext db. Key = LinkDBID
                 if (!ExTbl.ContainsKey(Tbl.LinkDBID))
                     ExTbl.Add(Tbl.LinkDBID, new Dictionary<string, string>());
-                ExTbl[Tbl.LinkDBID].Add(Tbl.LinkTableName, Tbl.TblName);
+                if (!ExTbl[Tbl.LinkDBID].ContainsKey(Tbl.LinkTableName))
+                    ExTbl[Tbl.LinkDBID].Add(Tbl.LinkTableName, Tbl.TblName);
             }
 
             // Go through each ext db

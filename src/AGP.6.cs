@@ -534,7 +534,7 @@ namespace DORLERO
 				foreach (var sFile in aIFile) {
 					var sPath3 = common.ProperFolderName(AGPVars.CurrentFolder) + sFile.Trim();
 					if (File.Exists(sPath3)) { // input file found
-						int retcode = CheckFileCache(Ctrl.CtrlID, sFile, AGPVars.CurrentFolder, dt2);
+						int retcode = CheckFileCache(Ctrl.CtrlID, sFile.Trim(), AGPVars.CurrentFolder, dt2);
 						if (retcode != 0) {
 							Ctrl.CtrlGen = true; // regenerate
 							return retcode;
@@ -680,6 +680,7 @@ namespace DORLERO
 					return 1; // inc file changed
 				var str = common.LoadFile(sPath);
 				var incfiles = IncludeFiles(str);
+				FileCacheList.Add(sCtrlID + "|" + sFile); // checked, so an include of it does not check it again
 				foreach (string sIncludeFile in incfiles) {
 					if (sIncludeFile != sFile && FileCacheList.Find(s => s == sCtrlID + "|" + sIncludeFile) == null) { // not in cache
 						int retcode = CheckFileCache(sCtrlID, sIncludeFile, sFolder, Dt);

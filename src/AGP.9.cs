@@ -73,7 +73,7 @@ namespace DORLERO
 								{
 									PropertyInfo pi = AGPVars.PROJ.GetType().GetProperty(attrName);
 									if (pi != null)
-										phrase = pi.GetValue(AGPVars.PROJ, null).ToString();
+										phrase = pi.GetValue(AGPVars.PROJ, null)?.ToString() ?? string.Empty;
 								}
 								if (!string.IsNullOrEmpty(phrase))
 								{
@@ -106,7 +106,7 @@ namespace DORLERO
 									{
 										PropertyInfo pi = mnu.GetType().GetProperty(attrName);
 										if (pi != null)
-											phrase = pi.GetValue(mnu, null).ToString();
+											phrase = pi.GetValue(mnu, null)?.ToString() ?? string.Empty;
 									}
 									if (!string.IsNullOrEmpty(phrase))
 									{

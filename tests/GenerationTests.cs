@@ -42,6 +42,13 @@ namespace DORLERO.Tests
 			}
 		}
 
+		private static void AddEntry(string zip, string entry, string text)
+		{
+			using (ZipArchive archive = ZipFile.Open(zip, ZipArchiveMode.Update))
+			using (var writer = new StreamWriter(archive.CreateEntry(entry).Open()))
+				writer.Write(text);
+		}
+
 		// A project on the shop database, set to generate into a new folder with the template given
 		private static AGP ShopProject(string template = null)
 		{
@@ -199,6 +206,55 @@ namespace DORLERO.Tests
 			}
 			Generate(changed);
 			Assert.Contains("<h2>Table orders</h2>", Page(changed, "orders.html"));
+		}
+
+		[Fact]
+		public void ACopyControlWhoseInputFolderIsMissingCopiesNothing()
+		{
+			string template = TemplateCopy("control.xml", "<control id=\"index\"",
+				"<control id=\"assets\" type=\"copy\" ifolder=\"assets\" ifiles=\"*.*\" ofolder=\"assets\" />\n\t<control id=\"index\"");
+			AGP agp = ShopProject(template);
+			agp.GenCheck();
+			Check(agp);
+			Generate(agp);
+			Assert.NotNull(Page(agp, "index.html"));
+		}
+
+		// Template files checked again against the cache when a second project generates with the same template
+		[Theory]
+		[InlineData("ifiles=\"index.html\"", "ifiles=\"index.html, links.html\"", "")] // a space after the comma
+		[InlineData("<ul>", "<!--##include links.html/links##--><ul>", "<!--##include index.html/page##-->")] // files that include each other
+		public void TheInputFilesOfACachedTemplateAreCheckedAgain(string from, string to, string linksBack)
+		{
+			string template = TemplateCopy(from.StartsWith("<") ? "index.html" : "control.xml", from, to);
+			AddEntry(template, "links.html", "<!--##session links##--><p>Links</p><!--##/session##--><!--##session back##-->" + linksBack + "<!--##/session##-->");
+			AGP agp = ShopProject(template);
+			agp.GenCheck();
+			Generate(agp);
+
+			AGP again = ShopProject(template);
+			again.GenCheck();
+			Generate(again); // stopped before with "Missing \" links.html\"", or by a stack overflow
+			Assert.NotNull(Page(again, "index.html"));
+		}
+
+		[Fact]
+		public void ALanguageFileTakesTheProjectAttributesListedInTheSettings()
+		{
+			using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Install.General))
+				key.SetValue("LanguageProjectAttributes", "SyncLog,ProjName"); // SyncLog is null until a sync
+			try
+			{
+				AGP agp = ShopProject();
+				agp.GenCheck();
+				Generate(agp);
+				Assert.Contains("<phrase id=\"projname\" value=\"shop\"", File.ReadAllText(Path.Combine(agp.Project.Destination, "lang", "english.xml")));
+			}
+			finally
+			{
+				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Install.General))
+					key.DeleteValue("LanguageProjectAttributes", false);
+			}
 		}
 
 		[Fact]

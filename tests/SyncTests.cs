@@ -169,6 +169,26 @@ namespace DORLERO.Tests
 		}
 
 		[Fact]
+		public void ASourceTableLinkedTwiceDoesNotStopTheSync()
+		{
+			string file;
+			AGP agp = Sqlite(out file);
+			string sales = Databases.Sqlite(Sales);
+			string id = LinkSqlite(agp, sales);
+			agp.LoadLinkTable(id, "items", "sales_items");
+			agp.LoadLinkTable(id, "items", "more_items");
+			Assert.Equal("", agp.ProjErr);
+			Databases.Sqlite(sales, "ALTER TABLE items ADD COLUMN stock INTEGER;");
+
+			bool ok = false;
+			WithInput("", () => ok = SyncLinkSqlite(agp, id, sales));
+			Assert.True(ok, agp.ProjErr);
+			Assert.Equal(new[] { "id", "name", "price", "stock" }, Fields(agp.Project.DB.TableItem("sales_items")));
+			WithInput("", () => agp.SynchronizeDB(true));
+			Assert.Equal(new[] { "id", "name", "price", "stock" }, Fields(agp.Project.DB.TableItem("sales_items")));
+		}
+
+		[Fact]
 		public void SyncLinkDBOfUnknownIdFails()
 		{
 			string file;
@@ -287,6 +307,21 @@ namespace DORLERO.Tests
 
 			WithInput("", () => agp.SyncCustom("order_list"));
 			Assert.Equal(new[] { "id", "customer", "shipped" }, Fields(agp.Project.DB.TableItem("order_list")));
+		}
+
+		[Fact]
+		public void SyncCustomWhoseQueryFailsKeepsTheFields()
+		{
+			string file;
+			AGP agp = Sqlite(out file);
+			agp.LoadCustomView("order_list", "SELECT * FROM orders", false);
+			agp = SaveAndLoad(agp); // the fields' sync flags are false after a load
+			Databases.Sqlite(file, "DROP TABLE orders;");
+
+			WithInput("", () => agp.SyncCustom("order_list"));
+			AGPTable t = agp.Project.DB.TableItem("order_list");
+			Assert.NotEqual("", t.TblCustomError);
+			Assert.Equal(new[] { "id", "customer", "total" }, Fields(t));
 		}
 
 		[Fact]
