@@ -545,7 +545,7 @@ namespace DORLERO
         public string ChartYAxisMinValue_Serialized
         {
             get { return ChartYAxisMinValue.ToString(); }
-            set { ChartYAxisMinValue = Convert.ToInt32(string.IsNullOrEmpty(value) ? "0" : value); }
+            set { ChartYAxisMinValue = Convert.ToInt64(string.IsNullOrEmpty(value) ? "0" : value); }
         }
 
         [System.Xml.Serialization.XmlIgnore]
@@ -569,7 +569,7 @@ namespace DORLERO
         public string ChartYAxisMaxValue_Serialized
         {
             get { return ChartYAxisMaxValue.ToString(); }
-            set { ChartYAxisMaxValue = Convert.ToInt32(string.IsNullOrEmpty(value) ? "0" : value); }
+            set { ChartYAxisMaxValue = Convert.ToInt64(string.IsNullOrEmpty(value) ? "0" : value); }
         }
 
         [System.Xml.Serialization.XmlIgnore]

@@ -351,7 +351,7 @@ namespace DORLERO
 			}
 			set
 			{
-				FldSize = Convert.ToInt32(!String.IsNullOrEmpty(value) ? value : "0");
+				FldSize = Convert.ToInt64(!String.IsNullOrEmpty(value) ? value : "0");
 			}
 		}
 
@@ -1315,7 +1315,7 @@ namespace DORLERO
 			}
 			set
 			{
-				FldTagMaxLength = Convert.ToInt32(!String.IsNullOrEmpty(value) ? value : "0");
+				FldTagMaxLength = Convert.ToInt64(!String.IsNullOrEmpty(value) ? value : "0");
 			}
 		}
 

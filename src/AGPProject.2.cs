@@ -348,7 +348,7 @@ namespace DORLERO {
 					l2key2 = CustomScript.ScriptL2Key ?? string.Empty;
 				}
 				if (stype2.ToLowerInvariant() == stype.ToLowerInvariant() && ctype2.ToLowerInvariant() == ctype.ToLowerInvariant() && sname2.ToLowerInvariant() == sname.ToLowerInvariant() && slang2.ToLowerInvariant() == slang.ToLowerInvariant() && cid2.ToLowerInvariant() == cid.ToLowerInvariant() && l1key2 == l1key && l2key2 == l2key) {
-					m_curMdSeq = CustomScript.Seq;
+					m_curScriptSeq = CustomScript.Seq;
 					return CustomScript;
 				}
 			}

@@ -491,6 +491,8 @@ namespace DORLERO.Tests
 			Assert.True(p.AddMasterDetail("orders", "items"));
 			Assert.True(p.AddMasterDetail("items", "orders"));
 			Assert.Equal(2, p.MasterDetailCount);
+			agp.AddCustomScript("Server", "Global", "Page_Loading", "C#", "", "", "", "// one");
+			Assert.Equal("items", p.curMasterTable);
 			Assert.True(p.DeleteMasterDetail("orders", "items"));
 			Assert.Equal(1, p.MasterDetailSeq(1).Seq);
 			Assert.Equal("items", p.MasterDetailSeq(1).MasterTable);
