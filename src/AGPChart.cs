@@ -1085,6 +1085,7 @@ namespace DORLERO
                         }
                     }
                 }
+                rk2.Close();
             }
         }
     }

@@ -640,6 +640,7 @@ namespace DORLERO
             }
             catch (Exception ex)
             {
+                AGPVars.EWSQL.UnLoadDb();
                 if (bDynamic) AGPVars.STATUS.CloseStatus();
                 AGPVars.PROJ.ProjErr = ex.Message;
                 return (int)AGPVars.NewProjErr.GetDB;
@@ -677,6 +678,7 @@ namespace DORLERO
                             if (rk1 != null)
                             {
                                 string sRealDriver = Convert.ToString(rk1.GetValue("Driver"));
+                                rk1.Close();
                                 string sRealFile = common.GetFileName(sRealDriver);
                                 if (! string.IsNullOrEmpty(sRealFile))
                                 {
@@ -687,6 +689,7 @@ namespace DORLERO
                                         if (rk2 != null)
                                         {
                                             string sDriver2 = Convert.ToString(rk2.GetValue("Driver"));
+                                            rk2.Close();
                                             string sFile2 = common.GetFileName(sDriver2);
                                             if (sFile2.ToLowerInvariant() == sRealFile.ToLowerInvariant())
                                             {
@@ -699,6 +702,8 @@ namespace DORLERO
                             }
                         }
                     }
+                    rkHKLM_ODBC.Close();
+                    rkHKLM_ODBCINST.Close();
 
                 }
                 return sDbDBMSName;
@@ -768,6 +773,7 @@ namespace DORLERO
             }
             catch (Exception ex)
             {
+                AGPVars.EWSQL.UnLoadDb();
                 AGPVars.PROJ.ProjErr = ex.Message;
                 return (int)AGPVars.NewProjErr.GetDB;
             }
@@ -848,6 +854,7 @@ namespace DORLERO
                     }
                     catch (Exception) { }
                 }
+                rkCU_SD.Close();
             }
         }
         #endregion

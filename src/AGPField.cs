@@ -3499,6 +3499,7 @@ namespace DORLERO
 						}
 					}
 				}
+				sub.Close();
 			}
 		}
 

@@ -779,9 +779,11 @@ namespace DORLERO
 					// Sorts options by their numeric Order, so stored orders 3, 1, 2 become 1, 2,
 					// 3 and the Options list reads in that order.
 					li.Sort((x, y) => x.Order.CompareTo(y.Order));
+					FilterGroupKey.Close();
 					FilterGroup.Options = li;
 					AGPVars.PROJ.Filters.Add(FilterGroup);
 				}
+				Key.Close();
 			}
 			catch (Exception)
 			{
@@ -964,7 +966,7 @@ namespace DORLERO
 					NewBlock.BlockLen = startpos - pos;
 					this.Blocks.Add(NewBlock);
 				}
-				BlockTypeStr = sSrc.Substring(startpos + cStartStr.Length, 1);
+				BlockTypeStr = sSrc.Substring(startpos + cStartStr.Length, Math.Min(1, sSrc.Length - startpos - cStartStr.Length));
 				// True for plain script markers, false when the first character is one of
 				// cSpecialBlocks.
 				BlockTypeBl = (cSpecialBlocks.IndexOf(BlockTypeStr) < 0);

@@ -399,7 +399,7 @@ namespace DORLERO
             int i;
             for (i = 3; i >= 0; i--)
             {
-                string rs = "Software\\" + AGPVars.ProductName + "\\" + sVersion + "." + i + "\\Settings\\General";
+                string rs = "Software\\" + sProductName + "\\" + sVersion + "." + i + "\\Settings\\General";
                 s = DORLERO.common.LoadRegValue(DORLERO.common.reg_HKCU, rs, "WebPageClassNamePrefix");
                 if (!string.IsNullOrEmpty(s)) break;
             }
@@ -536,6 +536,7 @@ namespace DORLERO
                 rk = rk.OpenSubKey(sSection);
                 if (rk == null) return string.Empty;
                 object o = rk.GetValue(sKey, string.Empty);
+                rk.Close();
                 return o != null ? o.ToString() : string.Empty;
             }
             catch (Exception ex)
@@ -560,6 +561,7 @@ namespace DORLERO
                 if (type == RegistryValueKind.String && val is bool)
                     v = (bool)val ? "True" : "False";
                 rk.SetValue(sKey, v, type);
+                rk.Close();
             }
             catch (Exception ex)
             {
