@@ -103,6 +103,12 @@ namespace DORLERO
                         }
                     }
                 }
+                foreach (var Chart in Tbl._Charts) {
+                    for (int i = 1; i <= Chart.ControlList.Count(); i++) {
+                        var item = Chart.ControlList.Item(i);
+                        if (item.ItemGen) cnt += Project.Controls.Count(Ctrl => Ctrl.CtrlID == item.ItemId && CheckCond(Ctrl.CtrlCond));
+                    }
+                }
             }
 
             return cnt;

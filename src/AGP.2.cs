@@ -870,7 +870,9 @@ namespace DORLERO
                     string sTemplate = RegExtItem.GetValue("Template", string.Empty).ToString();
                     string sXmlFile = RegExtItem.GetValue("XmlFile", string.Empty).ToString();
                     AddExtension(sName, sTemplate, sXmlFile);
+                    RegExtItem.Close();
                 }
+                RegExtKey.Close();
             }
             catch (Exception)
             { //ignore error 

@@ -291,9 +291,8 @@ namespace DORLERO
 				// Serialize project
 				XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
 				namespaces.Add("", "");
-				TextWriter textWriter = new StreamWriter(projFile);
-				serializerProject.Serialize(textWriter, Project, namespaces);
-				textWriter.Close();
+				using (TextWriter textWriter = new StreamWriter(projFile))
+					serializerProject.Serialize(textWriter, Project, namespaces);
 
 				// Reset dirty flag if save successfully
 				ResetDirtyFlag();
@@ -332,9 +331,8 @@ namespace DORLERO
 			{
 				XmlSerializerNamespaces namespaces = new XmlSerializerNamespaces();
 				namespaces.Add("", "");
-				TextWriter textWriter = new StreamWriter(FileName);
-				serializerProject.Serialize(textWriter, PHRASE, namespaces);
-				textWriter.Close();
+				using (TextWriter textWriter = new StreamWriter(FileName))
+					serializerProject.Serialize(textWriter, PHRASE, namespaces);
 				return true;
 			}
 			catch (System.Exception e)
@@ -417,8 +415,9 @@ namespace DORLERO
 					}
 				}
 			}
-			catch (System.Exception)
+			catch (System.Exception e)
 			{
+				Project.ProjErr = e.Message;
 			}
 		}
 
@@ -1016,6 +1015,7 @@ namespace DORLERO
 						}
 					}
 				}
+				rkSub.Close();
 			}
 
 			// Load settings from RCD_Default
@@ -1083,6 +1083,7 @@ namespace DORLERO
 					RegistryValueKind appkind = rkSub.GetValueKind(appkey);
 					rkTarget.SetValue(appkey, appobj, appkind);
 				}
+				rkTarget.Close();
 
 				// Copy sub tree
 				string[] subkeylist = rkSub.GetSubKeyNames();
@@ -1090,6 +1091,7 @@ namespace DORLERO
 				{
 					CopySectionFromLocalMachine(sSectionKey + "\\" + subkey);
 				}
+				rkSub.Close();
 			}
 			catch (System.Exception)
 			{

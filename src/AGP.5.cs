@@ -45,6 +45,7 @@ namespace DORLERO
 						if (objDefault != null) common.SaveRegValue("HKCU", sSec, sName, regKind, objDefault);
 					}
 				}
+				objRegKey.Close();
 			}
 
 			// Database
@@ -64,6 +65,7 @@ namespace DORLERO
 							if (objDefault != null) common.SaveRegValue("HKCU", sSec, sName, regKind, objDefault);
 						}
 					}
+					objRegKey.Close();
 				}
 			}
 			common.SaveRegValue("HKCU", common.reg_Section_Settings_General, "UserCode", RegistryValueKind.String, sUserfile);
@@ -703,6 +705,7 @@ namespace DORLERO
 				allowedChars += Convert.ToChar(IRandNum).ToString();
 				I += 1;
 			}
+			r.Dispose();
 
 			return allowedChars;
 		}

@@ -544,32 +544,32 @@ namespace DORLERO
 						return 2;
 					}
 				}
+			} // end if
 
-				// check session input file
-				for (int i = 0; i < Ctrl.SessionList.Count; i++) {
-					var S = Ctrl.SessionList.ElementAt(i);
-					if (S.SessType == "key" && !string.IsNullOrEmpty(S.SessIFile)) { // session is key and has input file
-						string sDefaultTemplateFolder = common.GetCurrentTemplateFolder(S.SessExt); // Store extension folder
-						sKey = S.SessIFile.Trim(); // Input File
-						string sPath = common.ProperFolderName(sDefaultTemplateFolder) + sKey;
-						if (!File.Exists(sPath)) { // input file not found
-							if (sDefaultTemplateFolder != AGPVars.TemplateFolder)
-								sDefaultTemplateFolder = AGPVars.TemplateFolder; // fall back to template folder
-							sPath = common.ProperFolderName(sDefaultTemplateFolder) + sKey.Trim();
+			// check session input file
+			for (int i = 0; i < Ctrl.SessionList.Count; i++) {
+				var S = Ctrl.SessionList.ElementAt(i);
+				if (S.SessType == "key" && !string.IsNullOrEmpty(S.SessIFile)) { // session is key and has input file
+					string sDefaultTemplateFolder = common.GetCurrentTemplateFolder(S.SessExt); // Store extension folder
+					sKey = S.SessIFile.Trim(); // Input File
+					string sPath = common.ProperFolderName(sDefaultTemplateFolder) + sKey;
+					if (!File.Exists(sPath)) { // input file not found
+						if (sDefaultTemplateFolder != AGPVars.TemplateFolder)
+							sDefaultTemplateFolder = AGPVars.TemplateFolder; // fall back to template folder
+						sPath = common.ProperFolderName(sDefaultTemplateFolder) + sKey.Trim();
+					}
+					if (File.Exists(sPath)) { // input file found
+						int retcode = CheckFileCache(Ctrl.CtrlID, sKey, sDefaultTemplateFolder, dt2);
+						if (retcode != 0) {
+							Ctrl.CtrlGen = true; // regenerate
+							return retcode;
 						}
-						if (File.Exists(sPath)) { // input file found
-							int retcode = CheckFileCache(Ctrl.CtrlID, sKey, sDefaultTemplateFolder, dt2);
-							if (retcode != 0) {
-								Ctrl.CtrlGen = true; // regenerate
-								return retcode;
-							}
-						} else { // input file not found
-							Project.ProjErr = "Missing \"" + sKey + "\" in template folder \"" + sDefaultTemplateFolder + "\". Generation aborted.";
-							return 2;
-						}
+					} else { // input file not found
+						Project.ProjErr = "Missing \"" + sKey + "\" in template folder \"" + sDefaultTemplateFolder + "\". Generation aborted.";
+						return 2;
 					}
 				}
-			} // end if 
+			}
 			return 0; // check ok
 		}
 

@@ -546,7 +546,7 @@ namespace DORLERO
 
     private string EscapeRegEx(string sPattern)
     {
-      return sPattern.Replace(@"\", @"\\");
+      return Regex.Escape(sPattern);
     }
 
     private void SetupViewEditTemplates()
@@ -769,10 +769,15 @@ namespace DORLERO
 
             Commands.Checkout(gitRepo, commit);
           }
-          File.Copy(projBackupFile, projFile, true);
-
-          if (commitId?.ToLower() != "head")
-            Commands.Checkout(gitRepo, currentBranch);
+          try
+          {
+            File.Copy(projBackupFile, projFile, true);
+          }
+          finally
+          {
+            if (commitId?.ToLower() != "head")
+              Commands.Checkout(gitRepo, currentBranch);
+          }
         }
 
         AGPVars.STATUS.CloseStatus();

@@ -291,7 +291,7 @@ namespace DORLERO
 						}
 						if (varname != fld.FldParm)
 							fld.FldVar = "x_" + varname;
-						wrkvar = fld.FldParm;
+						wrkvar = varname;
 						if (IgnoreCase)
 							wrkvar = wrkvar.ToLowerInvariant(); // insensitive
 						CtrlTblVarLists.Add(wrkvar);

@@ -281,6 +281,8 @@ namespace DORLERO
             }
             else
             {
+                AGPVars.STATUS.CloseStatus();
+                Project.ProjErr = "Add Report " + sTableName + " failed.";
                 return false;
             }
         }
@@ -694,7 +696,7 @@ namespace DORLERO
         /// Reports whether a project field still matches its schema field. It compares type, size,
         /// unique index, zero-length, auto increment, attribute and required flags, and any
         /// mismatch returns false. The same comparison serves the schema, custom view and linked
-        /// table checks.
+        /// table checks; a custom view field also compares the tag values passed for it.
         /// </summary>
         private Boolean ChkSchemaField(AGPField FldSchema, AGPField Fld, bool bCustomView = false, String sFldTagValues = "")
         {
@@ -705,7 +707,8 @@ namespace DORLERO
                     FldSchema.FldZeroLen == Fld.FldZeroLen &&
                     FldSchema.FldAutoIncrement == Fld.FldAutoIncrement &&
                     FldSchema.FldAttribute == Fld.FldAttribute &&
-                    FldSchema.FldReq == Fld.FldReq;
+                    FldSchema.FldReq == Fld.FldReq &&
+                    (!bCustomView || string.IsNullOrEmpty(sFldTagValues) || CompareTagValues(sFldTagValues, Fld.FldTagValues));
             return bChk;
         }
 
@@ -1153,6 +1156,7 @@ namespace DORLERO
                     Project.ProjErrDb = Project.DB.DBID;
                     Project.ProjErr = "Load database " + Project.DB.DBName + "(" + Project.DB.DBType + ") failed. Reason: " + Project.ProjErr;
                     Project.DBSchema = null;
+                    AGPVars.SyncType = string.Empty;
                     return;
                 }
             }
