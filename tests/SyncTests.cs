@@ -147,6 +147,7 @@ namespace DORLERO.Tests
 			string id = LinkSqlite(agp, sales);
 			LinkSqlite(agp, Databases.Sqlite(Sales)); // a second link, so the first keeps sequence 1
 			agp.LoadLinkTable(id, "items", "sales_items");
+			agp.LoadLinkTable(id, "items", "more_items"); // the same source table linked twice
 			agp.Project.DB.TableItem("sales_items").FieldItem("name").FldCaption = "Item name";
 			string moved = Path.Combine(Install.TempFolder(), "sales.db"); // the link now points at a changed copy
 			File.Copy(sales, moved);
@@ -166,26 +167,6 @@ namespace DORLERO.Tests
 			AGP fresh = SaveAndLoad(agp);
 			Assert.Equal("sales", fresh.Project.LinkDBItem(id).DBID);
 			Assert.Equal(new[] { "id", "name", "stock" }, Fields(fresh.Project.DB.TableItem("sales_items")));
-		}
-
-		[Fact]
-		public void ASourceTableLinkedTwiceDoesNotStopTheSync()
-		{
-			string file;
-			AGP agp = Sqlite(out file);
-			string sales = Databases.Sqlite(Sales);
-			string id = LinkSqlite(agp, sales);
-			agp.LoadLinkTable(id, "items", "sales_items");
-			agp.LoadLinkTable(id, "items", "more_items");
-			Assert.Equal("", agp.ProjErr);
-			Databases.Sqlite(sales, "ALTER TABLE items ADD COLUMN stock INTEGER;");
-
-			bool ok = false;
-			WithInput("", () => ok = SyncLinkSqlite(agp, id, sales));
-			Assert.True(ok, agp.ProjErr);
-			Assert.Equal(new[] { "id", "name", "price", "stock" }, Fields(agp.Project.DB.TableItem("sales_items")));
-			WithInput("", () => agp.SynchronizeDB(true));
-			Assert.Equal(new[] { "id", "name", "price", "stock" }, Fields(agp.Project.DB.TableItem("sales_items")));
 		}
 
 		[Fact]
@@ -414,6 +395,7 @@ namespace DORLERO.Tests
 			string sales = Databases.Sqlite(Sales);
 			string id = LinkSqlite(agp, sales);
 			agp.LoadLinkTable(id, "items", "sales_items");
+			agp.LoadLinkTable(id, "items", "more_items"); // the same source table linked twice
 			Databases.Sqlite(sales, "ALTER TABLE items ADD COLUMN stock INTEGER;");
 
 			WithInput("", () => agp.SynchronizeDB(true));
