@@ -3,7 +3,7 @@ using System;
 namespace DORLERO
 {
 	/// <summary>
-	/// A commit of the project file in the backup Git repository (see AGP.7.cs)
+	/// A commit of the project file in the backup Git repository (see AGP.GenCheck.cs)
 	/// </summary>
 	public class AGProjectCommit
 	{
