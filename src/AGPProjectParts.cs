@@ -165,9 +165,9 @@ namespace DORLERO
 			if (!this.TableExist(Index))
 			{
 				// The name setter raises IsDirty, so adding a table marks the project as changed.
-				AGPExtTable AGPExtTbl = new AGPExtTable();
-				AGPExtTbl.TblName = Index;
-				this._Tables.Add(AGPExtTbl);
+				AGPExtTable NewTable = new AGPExtTable();
+				NewTable.TblName = Index;
+				this._Tables.Add(NewTable);
 			}
 			// True is returned whether or not a new entry was made, so callers cannot tell the two
 			// cases apart.
@@ -193,8 +193,7 @@ namespace DORLERO
 			{
 				// Renames the first match in place, so its properties, fields and charts stay
 				// attached under the new name.
-				AGPExtTable AGPExtTbl = this.TableItem(OldName);
-				AGPExtTbl.TblName = NewName;
+				this.TableItem(OldName).TblName = NewName;
 				return true;
 			}
 			return false;
@@ -212,8 +211,7 @@ namespace DORLERO
 			// Check for existence
 			if (!this.TableExist(Index)) { return false; }
 			// Return if successfully deleted
-			AGPExtTable AGPExtTbl = this.TableItem(Index);
-			return this._Tables.Remove(AGPExtTbl);
+			return this._Tables.Remove(this.TableItem(Index));
 		}
 		#endregion
 	}
@@ -402,9 +400,9 @@ namespace DORLERO
 			//Add chart extension if it does not exist
 			if (!this.ChartExist(Index))
 			{
-				AGPExtChart AGPExtCht = new AGPExtChart();
-				AGPExtCht.ChartName = Index;
-				this._Charts.Add(AGPExtCht);
+				AGPExtChart NewChart = new AGPExtChart();
+				NewChart.ChartName = Index;
+				this._Charts.Add(NewChart);
 			}
 			// As with AddTable, true is returned whether or not a chart was added.
 			return true;
@@ -426,8 +424,7 @@ namespace DORLERO
 			//Change chart extension if it exists
 			if (this.ChartExist(OldName))
 			{
-				AGPExtChart AGPExtCht = this.ChartItem(OldName);
-				AGPExtCht.ChartName = NewName;
+				this.ChartItem(OldName).ChartName = NewName;
 				return true;
 			}
 			return false;
@@ -445,8 +442,7 @@ namespace DORLERO
 			// Check for existence
 			if (!this.ChartExist(Index)) { return false; }
 			// Return if successfully deleted
-			AGPExtChart AGPExtCht = this.ChartItem(Index);
-			return this._Charts.Remove(AGPExtCht);
+			return this._Charts.Remove(this.ChartItem(Index));
 		}
 		#endregion
 
@@ -492,9 +488,9 @@ namespace DORLERO
 			//Add field extension if it does not exist
 			if (FieldExist(Index) == false)
 			{
-				AGPExtField AGPExtFld = new AGPExtField();
-				AGPExtFld.FldName = Index;
-				this._Fields.Add(AGPExtFld);
+				AGPExtField NewField = new AGPExtField();
+				NewField.FldName = Index;
+				this._Fields.Add(NewField);
 			}
 			// The result is always true, even when the field already existed and nothing was
 			// added.
@@ -516,8 +512,7 @@ namespace DORLERO
 			//Change field extension if it exists
 			if (this.FieldExist(OldName))
 			{
-				AGPExtField AGPExtFld = this.FieldItem(OldName);
-				AGPExtFld.FldName = NewName;
+				this.FieldItem(OldName).FldName = NewName;
 				return true;
 			}
 			return false;
@@ -535,8 +530,7 @@ namespace DORLERO
 			// Check for existence
 			if (!this.FieldExist(Index)) { return false; }
 			// Return if successfully deleted
-			AGPExtField AGPExtFld = this.FieldItem(Index);
-			return this._Fields.Remove(AGPExtFld);
+			return this._Fields.Remove(this.FieldItem(Index));
 		}
 		#endregion
 	}
