@@ -567,8 +567,7 @@ namespace DORLERO
 		{
 			if (File.Exists(FilePath))
 			{
-				string sBuf = common.LoadFile(FilePath);
-				BuildSession(FileName, sBuf);
+				BuildSession(FileName, common.LoadFile(FilePath));
 				return true;
 			}
 			return false;
@@ -602,7 +601,7 @@ namespace DORLERO
 			string endStr = "##-->";
 			string sessStartStr = startStr + "session";
 			string sessEndStr = startStr + "/session" + endStr;
-			int sessStartPos = 0, startpos = 0, endpos = 0, sessStartLen = 0, sessEndLen = 0;
+			int sessStartPos = 0, startpos = 0, endpos = 0, sessStartLen = 0, sessEndPos = 0;
 
 			sessStartPos = Source.IndexOf(sessStartStr, sessStartPos, System.StringComparison.InvariantCultureIgnoreCase);
 			while (sessStartPos >= 0)
@@ -615,13 +614,13 @@ namespace DORLERO
 				{
 					string sSessionName = Source.Substring(startpos + sessStartLen, endpos - (startpos + sessStartLen));
 					sSessionName = sSessionName.Trim();
-					// sessEndLen holds the position of the closing marker, searched for after the
+					// sessEndPos holds the position of the closing marker, searched for after the
 					// name's ##-->. When the closing marker is missing, that session is skipped
 					// but scanning goes on.
-					sessEndLen = Source.IndexOf(sessEndStr, endpos + endStr.Length, System.StringComparison.InvariantCultureIgnoreCase);
-					if (sessEndLen >= 0)
+					sessEndPos = Source.IndexOf(sessEndStr, endpos + endStr.Length, System.StringComparison.InvariantCultureIgnoreCase);
+					if (sessEndPos >= 0)
 					{
-						string sSessionContent = Source.Substring(endpos + endStr.Length, sessEndLen - (endpos + endStr.Length));
+						string sSessionContent = Source.Substring(endpos + endStr.Length, sessEndPos - (endpos + endStr.Length));
 
 						// A session name seen again for the same file replaces the earlier content
 						// instead of adding a duplicate.
@@ -944,7 +943,7 @@ namespace DORLERO
 			this.Blocks.Clear();
 			int startpos = 0, pos = 0, endpos = 0;
 			string BlockTypeStr;
-			bool BlockTypeBl = false;
+			bool IsScriptBlock = false;
 			startpos = sSrc.IndexOf(cStartStr, startpos, System.StringComparison.InvariantCultureIgnoreCase);
 			while (startpos >= 0)
 			{
@@ -963,7 +962,7 @@ namespace DORLERO
 				BlockTypeStr = sSrc.Substring(startpos + cStartStr.Length, Math.Min(1, sSrc.Length - startpos - cStartStr.Length));
 				// True for plain script markers, false when the first character is one of
 				// cSpecialBlocks.
-				BlockTypeBl = (cSpecialBlocks.IndexOf(BlockTypeStr) < 0);
+				IsScriptBlock = (cSpecialBlocks.IndexOf(BlockTypeStr) < 0);
 				endpos = sSrc.IndexOf(cEndStr, startpos, System.StringComparison.InvariantCultureIgnoreCase);
 				if (endpos >= 0)
 				{
@@ -972,30 +971,30 @@ namespace DORLERO
 					int nextstartpos = sSrc.IndexOf(cStartStr, startpos + cStartStr.Length, System.StringComparison.InvariantCultureIgnoreCase);
 					if ((nextstartpos > endpos) || (nextstartpos < 0))
 					{
-						if (BlockTypeBl)
+						if (IsScriptBlock)
 						{
 							this.BlockIdx++;
 							// The script body runs from just after <!--## to the ##-->. For
 							// example, "<!--## x ##-->" at 0 gives start 6 and length 3.
-							int len = startpos + cStartStr.Length;
-							int totalLen = endpos - len;
+							int blockStart = startpos + cStartStr.Length;
+							int blockLen = endpos - blockStart;
 							AGBlock NewBlock = new AGBlock();
 							NewBlock.BlockType = AGBlockType.Script;
 							NewBlock.BlockName = string.Empty;
-							NewBlock.BlockStartPos = len;
-							NewBlock.BlockLen = totalLen;
+							NewBlock.BlockStartPos = blockStart;
+							NewBlock.BlockLen = blockLen;
 							this.Blocks.Add(NewBlock);
 						}
 						else
 						{
 							this.BlockIdx++;
 							// Worked example: in "ab<!--##=Foo##-->cd", startpos is 2 and endpos
-							// is 12, so vlen is 9, vtotalLen is 3 and the name is Foo. pos then
+							// is 12, so vBlockStart is 9, vBlockLen is 3 and the name is Foo. pos then
 							// becomes 17, leaving cd for the final Content block.
-							int vlen = startpos + cStartStr.Length + 1;
-							int vtotalLen = endpos - vlen;
-							string vBlockTypeStr = sSrc.Substring(vlen - 1, 1);
-							string vPersonName = sSrc.Substring(vlen, vtotalLen);
+							int vBlockStart = startpos + cStartStr.Length + 1;
+							int vBlockLen = endpos - vBlockStart;
+							string vBlockTypeStr = sSrc.Substring(vBlockStart - 1, 1);
+							string vBlockName = sSrc.Substring(vBlockStart, vBlockLen);
 							AGBlock NewBlock = new AGBlock();
 							switch (vBlockTypeStr)
 							{
@@ -1021,9 +1020,9 @@ namespace DORLERO
 									NewBlock.BlockType = AGBlockType.Language;
 									break;
 							}
-							NewBlock.BlockName = vPersonName.Trim();
-							NewBlock.BlockStartPos = vlen;
-							NewBlock.BlockLen = vtotalLen;
+							NewBlock.BlockName = vBlockName.Trim();
+							NewBlock.BlockStartPos = vBlockStart;
+							NewBlock.BlockLen = vBlockLen;
 							this.Blocks.Add(NewBlock);
 						}
 						// Moves past this block's ##--> and jumps to the next marker already
@@ -1034,20 +1033,20 @@ namespace DORLERO
 					}
 					else if (nextstartpos < endpos) // nested blocks
 					{
-						string[] arr200 = sSrc.Substring(0, nextstartpos).Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
-						int lastLine0 = arr200.Length;
-						int lastCol0 = arr200[lastLine0 - 1].Length;
-						if (AGPVars.PROJ != null) AGPVars.PROJ.ProjErr = "***Nested blocks found at line " + lastLine0 + " column " + lastCol0 + ". Generation failed.";
+						string[] arrLines = sSrc.Substring(0, nextstartpos).Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
+						int lineNo = arrLines.Length;
+						int colNo = arrLines[lineNo - 1].Length;
+						if (AGPVars.PROJ != null) AGPVars.PROJ.ProjErr = "***Nested blocks found at line " + lineNo + " column " + colNo + ". Generation failed.";
 						// Appends up to eleven source lines ending at the offending line; Parse
 						// then returns with only the blocks found so far.
-						int lastLine = arr200.Length - 1;
+						int lastLine = arrLines.Length - 1;
 						int firstLine = lastLine - 10;
 						if (firstLine < 0) firstLine = 0;
 						if (AGPVars.PROJ != null)
 						{
 							AGPVars.PROJ.ProjErr += "\r\nError lines:";
 							for (int i = firstLine; i <= lastLine; i++)
-								AGPVars.PROJ.ProjErr += "\r\n" + arr200[i];
+								AGPVars.PROJ.ProjErr += "\r\n" + arrLines[i];
 						}
 						return;
 					}
@@ -1056,18 +1055,18 @@ namespace DORLERO
 				{    // no ending found
 					// Same report for an opening marker with no ##--> after it, measured at that
 					// marker.
-					string[] arr200 = sSrc.Substring(0, startpos).Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
-					int lastLine0 = arr200.Length;
-					int lastCol0 = arr200[lastLine0 - 1].Length;
-					if (AGPVars.PROJ != null) AGPVars.PROJ.ProjErr = "***Incomplete block found at line " + lastLine0 + " column " + lastCol0 + ". Generation failed.";
-					int lastLine = arr200.Length - 1;
+					string[] arrLines = sSrc.Substring(0, startpos).Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
+					int lineNo = arrLines.Length;
+					int colNo = arrLines[lineNo - 1].Length;
+					if (AGPVars.PROJ != null) AGPVars.PROJ.ProjErr = "***Incomplete block found at line " + lineNo + " column " + colNo + ". Generation failed.";
+					int lastLine = arrLines.Length - 1;
 					int firstLine = lastLine - 10;
 					if (firstLine < 0) firstLine = 0;
 					if (AGPVars.PROJ != null)
 					{
 						AGPVars.PROJ.ProjErr += "\r\nError lines:";
 						for (int i = firstLine; i <= lastLine; i++)
-							AGPVars.PROJ.ProjErr += "\r\n" + arr200[i];
+							AGPVars.PROJ.ProjErr += "\r\n" + arrLines[i];
 					}
 					return;
 				}
@@ -1078,13 +1077,13 @@ namespace DORLERO
 			if (pos < startpos)
 			{
 				this.BlockIdx++;
-				int len = pos;
-				int totalLen = startpos - len;
+				int blockStart = pos;
+				int blockLen = startpos - blockStart;
 				AGBlock NewBlock = new AGBlock();
 				NewBlock.BlockType = AGBlockType.Content;
 				NewBlock.BlockName = string.Empty;
-				NewBlock.BlockStartPos = len;
-				NewBlock.BlockLen = totalLen;
+				NewBlock.BlockStartPos = blockStart;
+				NewBlock.BlockLen = blockLen;
 				this.Blocks.Add(NewBlock);
 			}
 		}
