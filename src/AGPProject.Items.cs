@@ -414,9 +414,9 @@ namespace DORLERO {
 			if (ScriptExist(stype, ctype, sname, slang, cid, l1key, l2key)) {
 				AGPCustomScript CustomScript = ScriptItem(stype, ctype, sname, slang, cid, l1key, l2key);
 				int iDelSeq = CustomScript.Seq;
-				foreach (AGPCustomScript CustomScript2 in CustomScripts)
-					if (CustomScript2.Seq >= iDelSeq)
-						CustomScript2.Seq--;
+				foreach (AGPCustomScript Script in CustomScripts)
+					if (Script.Seq >= iDelSeq)
+						Script.Seq--;
 				this.CustomScripts.Remove(CustomScript);
 				AGPVars.IsDirty = true;
 				return true;
@@ -625,15 +625,13 @@ namespace DORLERO {
 				int i = Controls.FindIndex(c => c.CtrlID == (string)Index);
 				if (i >= 0) {
 					m_CurrentControlIndex = i+1;
-					AGPControl C = Controls.ElementAt(i);
-					return C;
+					return Controls.ElementAt(i);
 				}
 			} else if (Index is short || Index is int) {
 				int iIndex = Convert.ToInt32(Index);
 				if (iIndex >= 1 && iIndex <= ControlCount) {
 					m_CurrentControlIndex = iIndex;
-					AGPControl C = Controls.ElementAt(iIndex - 1);
-					return C;
+					return Controls.ElementAt(iIndex - 1);
 				}
 			}
 			return null;
@@ -648,11 +646,11 @@ namespace DORLERO {
 
 				// Validate file version information
 				if (Validate) {
-					string FileName = Root.Name;
-					if (FileName.Length > AGPVars.ProductName.Length)
-						FileName = FileName.Substring(0, AGPVars.ProductName.Length);
-					if (FileName.ToLowerInvariant() != AGPVars.ProductName.ToLowerInvariant()) {
-						ProjErr = "Incorrect control file (root name = " + FileName + ") found. Please check if you are using the correct template file.";
+					string RootName = Root.Name;
+					if (RootName.Length > AGPVars.ProductName.Length)
+						RootName = RootName.Substring(0, AGPVars.ProductName.Length);
+					if (RootName.ToLowerInvariant() != AGPVars.ProductName.ToLowerInvariant()) {
+						ProjErr = "Incorrect control file (root name = " + RootName + ") found. Please check if you are using the correct template file.";
 						return false;
 					}
 				}
@@ -710,9 +708,9 @@ namespace DORLERO {
 		}
 
 		internal bool DeleteControl(AGPControl Ctrl) { // Delete control
-			AGPControl ctrl = Controls.Find(c => c.CtrlID == Ctrl.CtrlID && c.CtrlType == Ctrl.CtrlType && c.CtrlTagExt == Ctrl.CtrlTagExt);
-			if (ctrl != null) {
-				Controls.Remove(ctrl);
+			AGPControl Match = Controls.Find(c => c.CtrlID == Ctrl.CtrlID && c.CtrlType == Ctrl.CtrlType && c.CtrlTagExt == Ctrl.CtrlTagExt);
+			if (Match != null) {
+				Controls.Remove(Match);
 				return true;
 			} else
 				return false;
