@@ -1979,8 +1979,7 @@ namespace DORLERO {
 			Product = AGPVars.ProductName;
 			Version = AGPVars.ProductFullVersion;
 			Settings.Load(ref Properties);
-			string m_Data = common.LoadRegDefault("Keyword");
-			Keyword.Load(m_Data);
+			Keyword.Load(common.LoadRegDefault("Keyword"));
 		}
 
 		[ComVisible(false)]
