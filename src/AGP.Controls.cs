@@ -606,9 +606,9 @@ namespace DORLERO
 
                     // Handle include
                     else if (Sess.SessType == "include") {
-                        var wrk = Sess.SessValue.Split(new char[]{'/'});
-                        if (wrk.Length >= 3) {
-                            s = "<!--##=Include(" + wrk[0] + "," + wrk[1] + "," + wrk[2] + ")\r\n";
+                        var parts = Sess.SessValue.Split(new char[]{'/'});
+                        if (parts.Length >= 3) {
+                            s = "<!--##=Include(" + parts[0] + "," + parts[1] + "," + parts[2] + ")\r\n";
                         } else {
                             s = "";
                         }
@@ -818,7 +818,7 @@ namespace DORLERO
                 if (!testrun) {
                     AGPVars.CurrentFolder = common.GetCurrentTemplateFolder(Ctrl.CtrlExt);
                     if (totalcnt > 0)
-                        ShowProgress(Convert.ToInt32(Math.Round(progcnt * 100.0 / (double)totalcnt)));
+                        ShowProgress(Convert.ToInt32(Math.Round(progcnt * 100.0 / totalcnt)));
                     var sInputFolder = Ctrl.CtrlIFolder.Trim();
                     if (sInputFolder.EndsWith("\\") || sInputFolder.EndsWith("/"))
                         sInputFolder = sInputFolder.Substring(0, sInputFolder.Length - 1);
@@ -895,8 +895,8 @@ namespace DORLERO
                         if (!string.IsNullOrEmpty(infolder)) {
                             string outfolder = string.Empty;
                             if (!string.IsNullOrEmpty(Ctrl.CtrlOFolderID) || !string.IsNullOrEmpty(Ctrl.CtrlOFolder)) {
-                                string fn = GetFolder(Ctrl.CtrlOFolderID, Ctrl.CtrlOFolder);
-                                outfolder = OutDSN(fn, string.Empty, testrun);
+                                string folder = GetFolder(Ctrl.CtrlOFolderID, Ctrl.CtrlOFolder);
+                                outfolder = OutDSN(folder, string.Empty, testrun);
                             } else {
                                 outfolder = OutDSN(Ctrl.CtrlIFolder, string.Empty, testrun);
                             }
