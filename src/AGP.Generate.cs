@@ -196,12 +196,12 @@ namespace DORLERO
 		{
 			List<string> TblVarLists = new List<string>();
 			List<string> CtrlTblVarLists = new List<string>();
-			string wrkvar = string.Empty, ctrlid = string.Empty;
+			string varKey = string.Empty, ctrlid = string.Empty;
 			bool IgnoreCase = true;
-			wrkvar = Project.DB.DBVar;
+			varKey = Project.DB.DBVar;
 			if (IgnoreCase)
-				wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-			TblVarLists.Add(wrkvar);
+				varKey = varKey.ToLowerInvariant(); // insensitive
+			TblVarLists.Add(varKey);
 			List<AGPTable> workList = Project.DB._Tables.OrderBy(x => x.TblGen ? 0 : 1).ToList();
 			foreach (AGPTable Tbl in workList)
 			{
@@ -209,16 +209,16 @@ namespace DORLERO
 				{
 					int k = 0;
 					string varname = Tbl.TblVar;
-					wrkvar = varname;
+					varKey = varname;
 					if (IgnoreCase)
-						wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-					while (TblVarLists.Exists(v => v == wrkvar))
+						varKey = varKey.ToLowerInvariant(); // insensitive
+					while (TblVarLists.Exists(v => v == varKey))
 					{
 						k += 1;
 						varname = Tbl.TblVar + "_" + k.ToString();
-						wrkvar = varname;
+						varKey = varname;
 						if (IgnoreCase)
-							wrkvar = wrkvar.ToLowerInvariant(); // insensitive
+							varKey = varKey.ToLowerInvariant(); // insensitive
 					}
 					if (Tbl.TblGen)
 					{
@@ -229,23 +229,23 @@ namespace DORLERO
 								ctrlid = ctrlid.ToLowerInvariant();
 							if (Ctrl.CtrlType == "table" || Ctrl.CtrlType == "report")
 							{
-								while (TblVarLists.Exists(v => v == wrkvar + "_" + ctrlid || v == wrkvar))
+								while (TblVarLists.Exists(v => v == varKey + "_" + ctrlid || v == varKey))
 								{
 									k += 1;
 									varname = Tbl.TblVar + "_" + k.ToString();
-									wrkvar = varname;
+									varKey = varname;
 									if (IgnoreCase)
-										wrkvar = wrkvar.ToLowerInvariant(); // insensitive
+										varKey = varKey.ToLowerInvariant(); // insensitive
 								}
 							}
 						}
 					}
 					if (varname != Tbl.TblVar)
 						Tbl.TblVar = varname;
-					wrkvar = Tbl.TblVar;
+					varKey = Tbl.TblVar;
 					if (IgnoreCase)
-						wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-					TblVarLists.Add(wrkvar);
+						varKey = varKey.ToLowerInvariant(); // insensitive
+					TblVarLists.Add(varKey);
 				}
 			}
 			foreach (AGPTable Tbl in Project.DB._Tables)
@@ -257,44 +257,44 @@ namespace DORLERO
 					foreach (AGPChart Chart in Tbl._Charts)
 					{
 						string varname = Chart.ChartVar;
-						wrkvar = varname;
+						varKey = varname;
 						if (IgnoreCase)
-							wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-						while (CtrlTblVarLists.Exists(v => v == wrkvar))
+							varKey = varKey.ToLowerInvariant(); // insensitive
+						while (CtrlTblVarLists.Exists(v => v == varKey))
 						{
 							k += 1;
 							varname = Chart.ChartVar + "_" + k.ToString();
-							wrkvar = varname;
+							varKey = varname;
 							if (IgnoreCase)
-								wrkvar = wrkvar.ToLowerInvariant(); // insensitive
+								varKey = varKey.ToLowerInvariant(); // insensitive
 						}
 						if (varname != Chart.ChartVar)
 							Chart.ChartVar = varname;
-						wrkvar = Chart.ChartVar;
+						varKey = Chart.ChartVar;
 						if (IgnoreCase)
-							wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-						CtrlTblVarLists.Add(wrkvar);
+							varKey = varKey.ToLowerInvariant(); // insensitive
+						CtrlTblVarLists.Add(varKey);
 					}
 					foreach (AGPField fld in Tbl._Fields)
 					{
 						string varname = fld.FldParm;
-						wrkvar = varname;
+						varKey = varname;
 						if (IgnoreCase)
-							wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-						while (CtrlTblVarLists.Exists(v => v == wrkvar) || TblVarLists.Exists(v => v == wrkvar))
+							varKey = varKey.ToLowerInvariant(); // insensitive
+						while (CtrlTblVarLists.Exists(v => v == varKey) || TblVarLists.Exists(v => v == varKey))
 						{
 							k += 1;
 							varname = fld.FldParm + "_" + k.ToString();
-							wrkvar = varname;
+							varKey = varname;
 							if (IgnoreCase)
-								wrkvar = wrkvar.ToLowerInvariant(); // insensitive
+								varKey = varKey.ToLowerInvariant(); // insensitive
 						}
 						if (varname != fld.FldParm)
 							fld.FldVar = "x_" + varname;
-						wrkvar = varname;
+						varKey = varname;
 						if (IgnoreCase)
-							wrkvar = wrkvar.ToLowerInvariant(); // insensitive
-						CtrlTblVarLists.Add(wrkvar);
+							varKey = varKey.ToLowerInvariant(); // insensitive
+						CtrlTblVarLists.Add(varKey);
 					}
 				}
 			}
