@@ -302,7 +302,7 @@ namespace DORLERO
 
 		string AddSysGenUnits(string units, string id)
 		{
-			List<string> sysunits = Convert.ToString(units).Split(',').ToList();
+			List<string> sysunits = units.Split(',').ToList();
 			if (! sysunits.Contains(id))
 				sysunits.Add(id);
 			sysunits = sysunits.Where(s => !string.IsNullOrEmpty(s)).Distinct().ToList();
@@ -492,10 +492,9 @@ namespace DORLERO
                         string[] lval = values.Split('|');
                         chk = false;
                         if (functioncond) {
-                            var myType = typeof(DORLERO.condition);
-                            System.Reflection.MethodInfo myMethod = myType.GetMethod(obj);
-                            if (myMethod != null)
-                                val1 = common.cData(myMethod.Invoke(null, null), prp);
+                            System.Reflection.MethodInfo method = typeof(DORLERO.condition).GetMethod(obj);
+                            if (method != null)
+                                val1 = common.cData(method.Invoke(null, null), prp);
                         } else {
 					        System.Reflection.PropertyInfo Prp = null;
 					        switch (obj.ToLowerInvariant())
@@ -629,7 +628,6 @@ namespace DORLERO
 		// create output folders
 		void CreateOutputFolders()
 		{
-		    string dsn = string.Empty;
 			for (int i = 1; i <= Project.ControlCount; i++)
 			{
 				AGPControl Ctrl = Project.ControlItem(i);
@@ -638,10 +636,10 @@ namespace DORLERO
 					if (Project.AppCompat)
 					{
 						if (! string.IsNullOrEmpty(Ctrl.CtrlOFolderCompat) && Ctrl.CtrlOFolderCompat != "_security")
-							dsn = OutDSN(Ctrl.CtrlOFolderCompat, "", false);
+							OutDSN(Ctrl.CtrlOFolderCompat, "", false);
 					} else {
 						if (! string.IsNullOrEmpty(Ctrl.CtrlOFolder) && Ctrl.CtrlOFolder != "_security" && ! Ctrl.CtrlOFolderJson.Contains("{"))
-							dsn = OutDSN(Ctrl.CtrlOFolder, "", false);
+							OutDSN(Ctrl.CtrlOFolder, "", false);
 					}
 				}
 			}
@@ -845,8 +843,7 @@ namespace DORLERO
                     }
                 }
 
-                System.Xml.XmlElement element2 = null;
-                element2 = doc.CreateElement(string.Empty, "project", string.Empty);
+                System.Xml.XmlElement element2 = doc.CreateElement(string.Empty, "project", string.Empty);
                 element2.SetAttribute("id", projid);
                 element2.SetAttribute("file", AGPVars.ProjectFileName);
                 element2.SetAttribute("name", Project.ProjVar);
@@ -866,8 +863,7 @@ namespace DORLERO
                 {
                     if (Tbl.TblLoaded)
                     {
-                        System.Xml.XmlElement element3 = null;
-                        element3 = doc.CreateElement(string.Empty, "table", string.Empty);
+                        System.Xml.XmlElement element3 = doc.CreateElement(string.Empty, "table", string.Empty);
                         element3.SetAttribute("id", Tbl.TblVar);
                         element3.SetAttribute("name", Tbl.TblName);
                         element3.SetAttribute("caption", Tbl.TblCaption);
