@@ -29,16 +29,16 @@ namespace DORLERO
                     backupFile = common.ProperFolderName(backupFolder) + BackupFileName(baseName, fileExt, index);
                 }
                 index -= 1;
-                for (int i = index; i >= 1; i += -1) {
+                for (int i = index; i >= 1; i--) {
                     backupFile = common.ProperFolderName(backupFolder) + BackupFileName(baseName, fileExt, i);
                     if (i >= maxCount) {
                         if (File.Exists(backupFile))
                             File.Delete(backupFile);
                     }
                     else {
-                        string backupFile2 = common.ProperFolderName(backupFolder) + BackupFileName(baseName, fileExt, i + 1);
+                        string nextBackupFile = common.ProperFolderName(backupFolder) + BackupFileName(baseName, fileExt, i + 1);
                         if (File.Exists(backupFile))
-                            File.Copy(backupFile, backupFile2, true);
+                            File.Copy(backupFile, nextBackupFile, true);
                     }
                 }
                 backupFile = common.ProperFolderName(backupFolder) + BackupFileName(baseName, fileExt, 1);
@@ -60,8 +60,8 @@ namespace DORLERO
 	    {
 			string[] fileList = Directory.GetFiles(Folder, "*." + Ext);
 			foreach (string filename in fileList) {
-				string FileName = common.GetFileName(filename);
-				if (! ExceptionList.Contains(FileName))
+				string name = common.GetFileName(filename);
+				if (! ExceptionList.Contains(name))
 					File.Delete(filename);
 			}
 	    }
@@ -106,8 +106,8 @@ namespace DORLERO
 				if (testrun) {
 					cnt += CopySource(testrun, 0);
 				} else {
-					int totalcnt2 = CopySource(true, 0);
-					cnt += CopySource(testrun, totalcnt2);
+					int totalcnt = CopySource(true, 0);
+					cnt += CopySource(testrun, totalcnt);
 					ShowProgress(0);
 				}
 			    if (! string.IsNullOrEmpty(Project.ProjErr) || AGPVars.STATUS.StatusIsCancelled())
@@ -398,13 +398,13 @@ namespace DORLERO
 				    bool copyerr = false;
 					if (!string.IsNullOrEmpty(outfolder) && ! Directory.Exists(Path.GetFullPath(outfolder)))
 					{
-						int T = 0;
+						int answer = 0;
 						if (string.IsNullOrEmpty(DBPath)) {
-							T = 0;
+							answer = 0;
 						} else {
-							T = AGPVars.STATUS.ShowStatus3("Folder does not exist", "Destination folder '" + outfolder + "' for database '" + DataSource + "' does not exist.\r\n\r\nDo you want to create it?", "Yes,No");
+							answer = AGPVars.STATUS.ShowStatus3("Folder does not exist", "Destination folder '" + outfolder + "' for database '" + DataSource + "' does not exist.\r\n\r\nDo you want to create it?", "Yes,No");
 						}
-						if (T == 0) {
+						if (answer == 0) {
 							common.ForceFolder(outfolder);
 						} else {
 							AGPVars.STATUS.SendMessage("Database Folder " + outfolder + " not created. Database will not be copied. Make sure you set up the correct database path for the " + AGPVars.ProjectType + " scripts to work correctly.", true);
@@ -702,8 +702,8 @@ namespace DORLERO
 			    if (chk)
 			    {
 				string outfolder = Project.AppRootFolder.Trim();
-				string apptype = Project.ProjVar + GetFolderByID("_security");
-				outfolder = common.ProperFolderName(outfolder) + common.ProperFolderName(GetFolderByID("_wwwroot")) + common.ProperFolderName(apptype);
+				string securityFolder = Project.ProjVar + GetFolderByID("_security");
+				outfolder = common.ProperFolderName(outfolder) + common.ProperFolderName(GetFolderByID("_wwwroot")) + common.ProperFolderName(securityFolder);
 				common.ForceFolder(outfolder);
 				SaveDataToFile(outfolder + "default.cshtml", " ", false);
 				AGPVars.STATUS.SendMessage("Creating project config file " + tarfile + "...\r\n", false);
@@ -752,14 +752,14 @@ namespace DORLERO
 				    ret += 1;
 			    } else {
 				    string imgfolder = GetFolderByID("_images");
-				    string outfolder = OutDSN(imgfolder, fname, testrun);
+				    string logoFile = OutDSN(imgfolder, fname, testrun);
 				    bool chk = true;
 				    if (Project.ControlList.ItemExist("@logo"))
 					    chk = Project.ControlList.Item("@logo").ItemGen;
 				    if (chk)
 				    {
 					    AGPVars.STATUS.SendMessage("Copying logo...\r\n", false);
-					    File.Copy(srcfile, outfolder, true);
+					    File.Copy(srcfile, logoFile, true);
 					    UpdateProgress();
 				    }
 		            }
@@ -782,7 +782,7 @@ namespace DORLERO
 		    if (! string.IsNullOrEmpty(tarfile))
 		    {
 			    string[] parm = tarfile.Split(',');
-			    string fcpath = GetFolderByID("_language");
+			    string langFolder = GetFolderByID("_language");
 			    string[] tarfileids = tarfile.Split(',');
 			    for (int k = 0; k < tarfileids.Length; k++)
 			    {
@@ -795,7 +795,7 @@ namespace DORLERO
 				    srcfile = AGPVars.doublequote(langmodule, 0);
 				    string id = srcfile;
 				    if (CreateLangFile("@lang_" + id, "Creating language file " + id + "...", "Create language file", 
-						AGPVars.LanguageFolder + "\\" + srcfile, fcpath, id, testrun, Project.MultiLanguage, false))
+						AGPVars.LanguageFolder + "\\" + srcfile, langFolder, id, testrun, Project.MultiLanguage, false))
 						ret += 1;
 				    if (CopyLocaleFile(tarfileid, testrun))
 						ret += 1;
@@ -819,10 +819,10 @@ namespace DORLERO
                 System.Xml.XmlDeclaration xmlDecl = doc.CreateXmlDeclaration("1.0", "UTF-8", null);
                 System.Xml.XmlElement root = doc.DocumentElement;
                 doc.InsertBefore(xmlDecl, root);
-                System.Xml.XmlElement element1 = doc.CreateElement(string.Empty, "configuration", string.Empty);
-                element1.SetAttribute("date", common.ZeroPad(DateTime.Now.Year, 4) + "/" + common.ZeroPad(DateTime.Now.Month, 2) + "/" + common.ZeroPad(DateTime.Now.Day, 2));
-                element1.SetAttribute("author", "pelbeDex Technology Ltd.");
-                doc.AppendChild(element1);
+                System.Xml.XmlElement configElement = doc.CreateElement(string.Empty, "configuration", string.Empty);
+                configElement.SetAttribute("date", common.ZeroPad(DateTime.Now.Year, 4) + "/" + common.ZeroPad(DateTime.Now.Month, 2) + "/" + common.ZeroPad(DateTime.Now.Day, 2));
+                configElement.SetAttribute("author", "pelbeDex Technology Ltd.");
+                doc.AppendChild(configElement);
                 string projid = Project.ProjID;
                 string relatedProj = Project.AppRelatedProject;
                 string relatedId = string.Empty;
@@ -830,12 +830,12 @@ namespace DORLERO
                 {
                     if (File.Exists(relatedProj))
                     {
-                        System.Xml.XmlDocument doc2 = new System.Xml.XmlDocument();
+                        System.Xml.XmlDocument relatedDoc = new System.Xml.XmlDocument();
                         try {
-                            doc2.Load(relatedProj);
-                            System.Xml.XmlElement root2 = doc2.DocumentElement;
-                            if (root2.Name?.ToLowerInvariant() == "project")
-                                relatedId = common.GetNodeAtt(root2, "ProjID");
+                            relatedDoc.Load(relatedProj);
+                            System.Xml.XmlElement relatedRoot = relatedDoc.DocumentElement;
+                            if (relatedRoot.Name?.ToLowerInvariant() == "project")
+                                relatedId = common.GetNodeAtt(relatedRoot, "ProjID");
                         }
                         catch (Exception e)
                         {
@@ -843,35 +843,35 @@ namespace DORLERO
                     }
                 }
 
-                System.Xml.XmlElement element2 = doc.CreateElement(string.Empty, "project", string.Empty);
-                element2.SetAttribute("id", projid);
-                element2.SetAttribute("file", AGPVars.ProjectFileName);
-                element2.SetAttribute("name", Project.ProjVar);
-                element2.SetAttribute("product", AGPVars.ProductName);
-                element2.SetAttribute("version", AGPVars.ProductVersion);
+                System.Xml.XmlElement projectElement = doc.CreateElement(string.Empty, "project", string.Empty);
+                projectElement.SetAttribute("id", projid);
+                projectElement.SetAttribute("file", AGPVars.ProjectFileName);
+                projectElement.SetAttribute("name", Project.ProjVar);
+                projectElement.SetAttribute("product", AGPVars.ProductName);
+                projectElement.SetAttribute("version", AGPVars.ProductVersion);
 				string datetime = common.ZeroPad(DateTime.Now.Year, 4) + "/" + common.ZeroPad(DateTime.Now.Month, 2) + "/" + common.ZeroPad(DateTime.Now.Day, 2) + " " +
 					common.ZeroPad(DateTime.Now.Hour, 2) + ":" + common.ZeroPad(DateTime.Now.Minute, 2) + ":" + common.ZeroPad(DateTime.Now.Second, 2);
-				element2.SetAttribute("datetime", datetime);
-                element2.SetAttribute("languagefolder", GetFolderByID("_language"));
-                string apptype = Project.DB.SecDefault;
-                apptype = "-2,\"Anonymous\",0" + ";" + apptype;
-                element2.SetAttribute("userlevel", apptype);
+				projectElement.SetAttribute("datetime", datetime);
+                projectElement.SetAttribute("languagefolder", GetFolderByID("_language"));
+                string userLevel = Project.DB.SecDefault;
+                userLevel = "-2,\"Anonymous\",0" + ";" + userLevel;
+                projectElement.SetAttribute("userlevel", userLevel);
                 if (! string.IsNullOrEmpty(relatedId))
-                    element2.SetAttribute("relatedid", relatedId);
-                element1.AppendChild(element2);
+                    projectElement.SetAttribute("relatedid", relatedId);
+                configElement.AppendChild(projectElement);
                 foreach (AGPTable Tbl in Project.DB._Tables)
                 {
                     if (Tbl.TblLoaded)
                     {
-                        System.Xml.XmlElement element3 = doc.CreateElement(string.Empty, "table", string.Empty);
-                        element3.SetAttribute("id", Tbl.TblVar);
-                        element3.SetAttribute("name", Tbl.TblName);
-                        element3.SetAttribute("caption", Tbl.TblCaption);
-                        apptype = Tbl.TblSecurity;
-                        apptype = "-2,\"Anonymous\"," + Convert.ToString(Tbl.TblAnonymous) + ";" + apptype;
-                        element3.SetAttribute("userlevel", apptype);
-                        element3.SetAttribute("priv", Tbl.TblUserLevelPriv ? "1" : "0");
-                        element2.AppendChild(element3);
+                        System.Xml.XmlElement tableElement = doc.CreateElement(string.Empty, "table", string.Empty);
+                        tableElement.SetAttribute("id", Tbl.TblVar);
+                        tableElement.SetAttribute("name", Tbl.TblName);
+                        tableElement.SetAttribute("caption", Tbl.TblCaption);
+                        userLevel = Tbl.TblSecurity;
+                        userLevel = "-2,\"Anonymous\"," + Convert.ToString(Tbl.TblAnonymous) + ";" + userLevel;
+                        tableElement.SetAttribute("userlevel", userLevel);
+                        tableElement.SetAttribute("priv", Tbl.TblUserLevelPriv ? "1" : "0");
+                        projectElement.AppendChild(tableElement);
                     }
                 }
                 doc.Save(outfile);
