@@ -16,11 +16,10 @@ namespace DORLERO
 		{
 			if (string.IsNullOrEmpty(infile) || !File.Exists(infile))
 				return false;
-			string f = outfile;
-			string destDSN = OutDSN(outfolder, f, testrun);
+			string destDSN = OutDSN(outfolder, outfile, testrun);
 			if (testrun)
 			{
-				Project.ControlList.Add(ItemId, f, JobType: true, Remark: ItemRemark);
+				Project.ControlList.Add(ItemId, outfile, JobType: true, Remark: ItemRemark);
 				Project.ControlList.Item(ItemId).ItemHasHeaderFooter = false;
 				return true;
 			}else{
@@ -29,14 +28,13 @@ namespace DORLERO
 					checkFileGen = Project.ControlList.Item(ItemId).ItemGen;
 				if (checkFileGen)
 				{
-					string s = ItemMsg;
-					AGPVars.STATUS.SendMessage(s + "\r\n", false);
+					AGPVars.STATUS.SendMessage(ItemMsg + "\r\n", false);
 					try
 					{
 						XmlDocument xmldoc = new XmlDocument();
 						xmldoc.Load(infile);
 						XmlElement el = xmldoc.DocumentElement;
-						string langId = Project.Language.GetFileId(f);
+						string langId = Project.Language.GetFileId(outfile);
 						el.SetAttribute("date", DateTime.Now.Year.ToString() + "/" + DateTime.Now.Month.ToString() + "/" + DateTime.Now.Day.ToString());
 
 						XmlNodeList nodelist = xmldoc.SelectNodes("//global/phrase");
@@ -567,7 +565,6 @@ namespace DORLERO
 				}
 				if (GenFile1)
 				{
-					string genfile = Cnl.CtrlOFile;
 					string outfolder_id = Cnl.CtrlOFolderID;
 					string outfolder_str = Cnl.CtrlOFolder;
 					if (testrun)
@@ -580,10 +577,6 @@ namespace DORLERO
 					}
 					else
 					{
-						string ctrlId = Cnl.CtrlID;
-						string ct_ext = string.Empty;
-						if (!string.IsNullOrEmpty(Cnl.CtrlTagExt))
-							ct_ext = "_" + Cnl.CtrlTagExt;
 						string destFileName = GetFileNameByCtrl(Cnl, Tbl.TblVar, string.Empty);
 						string listGenTemp = GetTmpFileName(Cnl);
 						if (!string.IsNullOrEmpty(Project.ProjErr) || AGPVars.STATUS.StatusIsCancelled())
@@ -630,7 +623,6 @@ namespace DORLERO
 								checkFileGen = Cht.ControlList.Item(Cnl.CtrlID).ItemGen;
 							if (checkFileGen)
 							{
-								string genfile = Cnl.CtrlOFile;
 								if (testrun)
 								{
 									string destFileName = GetFileNameByCtrl(Cnl, tblId, Cht.ChartVar);
@@ -641,10 +633,6 @@ namespace DORLERO
 								}
 								else
 								{
-									string ctrlId = Cnl.CtrlID;
-									string ct_ext = string.Empty;
-									if (!string.IsNullOrEmpty(Cnl.CtrlTagExt))
-										ct_ext = "_" + Cnl.CtrlTagExt;
 									string destFileName = GetFileNameByCtrl(Cnl, tblId, Cht.ChartVar);
 									AGPVars.STATUS.SendMessage("Preparing generation for file " + destFileName + "...\r\n", false);
 									string listGenTemp = GetTmpFileName(Cnl);
@@ -698,7 +686,6 @@ namespace DORLERO
 					{
 						if (CheckCond(Cnl.CtrlCond, null))
 						{
-							string genfile = Cnl.CtrlOFile;
 							if (testrun)
 							{
 								string destFileName = GetFileNameByCtrl(Cnl, tblId, Fld.FldParm);
@@ -709,10 +696,6 @@ namespace DORLERO
 							}
 							else
 							{
-								string ctrlId = Cnl.CtrlID;
-								string ct_ext = string.Empty;
-								if (!string.IsNullOrEmpty(Cnl.CtrlTagExt))
-									ct_ext = "_" + Cnl.CtrlTagExt;
 								string destFileName = GetFileNameByCtrl(Cnl, tblId, Fld.FldParm);
 								AGPVars.STATUS.SendMessage("Preparing generation for file " + destFileName + "...\r\n", false);
 								string listGenTemp = GetTmpFileName(Cnl);
