@@ -42,11 +42,11 @@ namespace DORLERO
 						{
 							string tmpStr = common.GetNodeAtt(n, "id");
 							((XmlElement)n).SetAttribute("id", tmpStr.ToLowerInvariant());
-							string nod1 = common.GetNodeAtt(n, "imageurl");
-							if (!string.IsNullOrEmpty(nod1))
+							string imageUrl = common.GetNodeAtt(n, "imageurl");
+							if (!string.IsNullOrEmpty(imageUrl))
 							{
-								nod1 = ConvertImageUrl(nod1);
-								((XmlElement)n).SetAttribute("imageurl", nod1);
+								imageUrl = ConvertImageUrl(imageUrl);
+								((XmlElement)n).SetAttribute("imageurl", imageUrl);
 							}
 						}
 
@@ -283,7 +283,7 @@ namespace DORLERO
 					LangStream.Add("{ ");
 					SaveLangNodeToJson(ref LangStream, el, false);
 					XmlNodeList nl;
-					XmlNodeList nl1;
+					XmlNodeList fieldNodes;
 					nl = el.SelectNodes("global/phrase");
 					int j = 0;
 					LangStream.Add(", \"phrases\": {");
@@ -320,10 +320,10 @@ namespace DORLERO
 					foreach (XmlNode n in nl)
 					{
 						item_id = common.GetNodeAtt(n, "id");
-						XmlNode n1 = n.SelectSingleNode("phrase");
-						if (n1 != null)
+						XmlNode phrase = n.SelectSingleNode("phrase");
+						if (phrase != null)
 						{
-							cur_value = common.GetNodeAtt(n1, "value");
+							cur_value = common.GetNodeAtt(phrase, "value");
 							if (!string.IsNullOrEmpty(item_id) && !string.IsNullOrEmpty(cur_value))
 							{
 								if (j > 0)
@@ -342,25 +342,25 @@ namespace DORLERO
 						item_id = common.GetNodeAtt(n, "id");
 						j++;
 						LangStream.Add("\"" + AGPVars.JsEncode2(item_id) + "\": {");
-						XmlNode n1 = n.SelectSingleNode("phrase");
-						if (n1 != null)
+						XmlNode phrase = n.SelectSingleNode("phrase");
+						if (phrase != null)
 						{
-							cur_value = common.GetNodeAtt(n1, "value");
+							cur_value = common.GetNodeAtt(phrase, "value");
 							if (!string.IsNullOrEmpty(cur_value))
 								LangStream.Add("\"caption\": \"" + AGPVars.JsEncode2(cur_value) + "\", ");
 						}
 						LangStream.Add("\"fields\": {");
-						nl1 = n.SelectNodes("field");
+						fieldNodes = n.SelectNodes("field");
 						jj = 0;
-						foreach (XmlNode n2 in nl1)
+						foreach (XmlNode fieldNode in fieldNodes)
 						{
-							string field_id = common.GetNodeAtt(n2, "id");
-							XmlNodeList nl2 = n2.SelectNodes("phrase");
+							string field_id = common.GetNodeAtt(fieldNode, "id");
+							XmlNodeList phraseNodes = fieldNode.SelectNodes("phrase");
 							string fld_str = string.Empty;
-							foreach (XmlNode n3 in nl2)
+							foreach (XmlNode fieldPhrase in phraseNodes)
 							{
-								item_id = common.GetNodeAtt(n3, "id");
-								cur_value = common.GetNodeAtt(n3, "value");
+								item_id = common.GetNodeAtt(fieldPhrase, "id");
+								cur_value = common.GetNodeAtt(fieldPhrase, "value");
 								node_name = string.Empty;
 								if (!string.IsNullOrEmpty(item_id) && !string.IsNullOrEmpty(cur_value))
 								{
@@ -506,9 +506,9 @@ namespace DORLERO
 				string pattern = "{([^}]*)}";
 				foreach (Match subMatch in Regex.Matches(url, pattern))
 				{
-					string vl = subMatch.Groups[1].Value.Trim();
-					vl = GetFolderByID(vl);
-					url_str = url_str.Replace(subMatch.Groups[0].Value, vl);
+					string folder = subMatch.Groups[1].Value.Trim();
+					folder = GetFolderByID(folder);
+					url_str = url_str.Replace(subMatch.Groups[0].Value, folder);
 				}
 			}
 			return url_str;
@@ -552,18 +552,18 @@ namespace DORLERO
 			for (int j = 1; j <= Project.ControlCount; j++)
 			{
 				AGPControl Cnl = Project.ControlItem(j);
-				bool GenFile1 = GenTableUnit(Tbl, Cnl.CtrlID, Cnl.CtrlType, Cnl.CtrlCond);
-				if (GenFile1)
+				bool genFile = GenTableUnit(Tbl, Cnl.CtrlID, Cnl.CtrlType, Cnl.CtrlCond);
+				if (genFile)
 				{
 					Cnl.CtrlSkipHeaderFooter = false;
 					string gen_id = CtrlItemId(Cnl);
 					if (Tbl.ControlList.ItemExist(gen_id))
 					{
-						GenFile1 = Tbl.ControlList.Item(gen_id).ItemGen;
+						genFile = Tbl.ControlList.Item(gen_id).ItemGen;
 						Cnl.CtrlSkipHeaderFooter = Tbl.ControlList.Item(Cnl.CtrlID).ItemSkipHeaderFooter;
 					}
 				}
-				if (GenFile1)
+				if (genFile)
 				{
 					string outfolder_id = Cnl.CtrlOFolderID;
 					string outfolder_str = Cnl.CtrlOFolder;
@@ -727,9 +727,9 @@ namespace DORLERO
 			if (fileExist)
 			{
 				string[] lines = File.ReadAllLines(logfile);
-				foreach(string s1 in lines)
+				foreach(string line in lines)
 				{
-					if (s1.ToLowerInvariant() == fn.ToLowerInvariant())
+					if (line.ToLowerInvariant() == fn.ToLowerInvariant())
 						return;
 				}
 			}
@@ -747,24 +747,24 @@ namespace DORLERO
 
 		void WriteSyncLog()
 		{
-			string timestr1 = DateTime.Now.Year + "-" + common.ZeroPad(DateTime.Now.Month, 2) + "-" + common.ZeroPad(DateTime.Now.Day, 2) + " " + common.ZeroPad(DateTime.Now.Hour, 2) + ":" + common.ZeroPad(DateTime.Now.Minute, 2) + ":" + common.ZeroPad(DateTime.Now.Second, 2);
-			string logfile1 = AGPVars.ReportFolder + @"\" + Project.ProjVar + "_" + timestr1.Replace("-", "").Replace(":", "").Replace(" ", "") + ".log";
+			string timestr = DateTime.Now.Year + "-" + common.ZeroPad(DateTime.Now.Month, 2) + "-" + common.ZeroPad(DateTime.Now.Day, 2) + " " + common.ZeroPad(DateTime.Now.Hour, 2) + ":" + common.ZeroPad(DateTime.Now.Minute, 2) + ":" + common.ZeroPad(DateTime.Now.Second, 2);
+			string logfile = AGPVars.ReportFolder + @"\" + Project.ProjVar + "_" + timestr.Replace("-", "").Replace(":", "").Replace(" ", "") + ".log";
 			List<AGSyncItem> SyncListSorted = SyncList.OrderBy(s => s.ItemTableName).ThenBy(s => s.ItemFieldName).ToList();
-			using (StreamWriter w = new StreamWriter(File.Open(logfile1, FileMode.CreateNew), System.Text.Encoding.UTF8))
+			using (StreamWriter w = new StreamWriter(File.Open(logfile, FileMode.CreateNew), System.Text.Encoding.UTF8))
 			{
 				string line = "# Software: " + AGPVars.ProductDispName;
 				w.WriteLine(line);
 				line = "# Version: " + AGPVars.ProductFullMetaVersion;
 				w.WriteLine(line);
-				line = "# Date: " + timestr1;
+				line = "# Date: " + timestr;
 				w.WriteLine(line);
 				string lastTableName = string.Empty;
 				for (int j = 0; j < SyncListSorted.Count; j++)
 				{
-					AGSyncItem s1 = SyncListSorted.ElementAt(j);
+					AGSyncItem item = SyncListSorted.ElementAt(j);
 					string jobflag = string.Empty;
 					string joborg = string.Empty;
-					switch (s1.ItemAction)
+					switch (item.ItemAction)
 					{
 						case "A":
 							jobflag = "ADDED  ";
@@ -779,21 +779,21 @@ namespace DORLERO
 							jobflag = "*******";
 							break;
 					}
-					switch (s1.ItemType.ToLowerInvariant())
+					switch (item.ItemType.ToLowerInvariant())
 					{
 						case "field":
-							joborg = s1.ItemTableName + "->" + s1.ItemFieldName;
+							joborg = item.ItemTableName + "->" + item.ItemFieldName;
 							break;
 						default:
-							joborg = s1.ItemTableName;
+							joborg = item.ItemTableName;
 							break;
 					}
-					line = jobflag + " : (" + s1.ItemType + ") " + joborg;
-					if (s1.ItemAction == "C")
-						line += " - " + s1.ItemMessage;
-					if (lastTableName != s1.ItemTableName)
+					line = jobflag + " : (" + item.ItemType + ") " + joborg;
+					if (item.ItemAction == "C")
+						line += " - " + item.ItemMessage;
+					if (lastTableName != item.ItemTableName)
 					{
-						lastTableName = s1.ItemTableName;
+						lastTableName = item.ItemTableName;
 						w.WriteLine(string.Empty);
 						w.WriteLine("#");
 						w.WriteLine("#" + lastTableName);
@@ -803,7 +803,7 @@ namespace DORLERO
 				}
 			}
 			if (SyncList.Count > 0)
-				Project.SyncLog = logfile1;
+				Project.SyncLog = logfile;
 			else
 				Project.SyncLog = string.Empty;
 		}
