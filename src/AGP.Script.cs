@@ -79,16 +79,15 @@ namespace DORLERO
 		private string FldSrchOprsList(int ftype) {
 			String cCrLf = "\r\n";
 			string result = "=" + cCrLf + "<>";
-			string comparioson = "<" + cCrLf + "<=" + cCrLf + ">" + cCrLf + ">=" + cCrLf + "BETWEEN";
+			string comparison = "<" + cCrLf + "<=" + cCrLf + ">" + cCrLf + ">=" + cCrLf + "BETWEEN";
 			string pattern = "LIKE" + cCrLf + "NOT LIKE" + cCrLf + "STARTS WITH";
 
-			if (AGPVars.GetFieldType(ftype) == 4) {
-				result = result;
+			if (AGPVars.GetFieldType(ftype) == ControlType.Bool) {
 			} else {
-				if (AGPVars.GetFieldType(ftype) == 3)  {
-					result += cCrLf + comparioson + cCrLf + pattern;
+				if (AGPVars.GetFieldType(ftype) == ControlType.Str)  {
+					result += cCrLf + comparison + cCrLf + pattern;
 				} else {
-					result += cCrLf + comparioson;
+					result += cCrLf + comparison;
 				}
 			}
 			return result;
