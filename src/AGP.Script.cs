@@ -684,29 +684,29 @@ namespace DORLERO
 			int RandomLowHigh = 122;
 
 			int count = 16;
-			string allowedChars = "";
+			string sKey = "";
 			int I = 0;
-			int IRandNum = 0;
+			int nCharCode = 0;
 
 
 			RandomNumberGenerator r = RandomNumberGenerator.Create();
 			while (I != count) {
-				int IRandType = Convert.ToInt32(Math.Floor((9 * NextSecureDouble(r) + 2)));
-				if (IRandType <= 3) {
-					IRandNum = Convert.ToInt32(Math.Floor(((RandomNumHigh - RandomNumLow + 1) * NextSecureDouble(r) + RandomNumLow)));
-				} else if (IRandType <= 6) {
-					IRandNum = Convert.ToInt32(Math.Floor(((RandomCapsHigh - RandomCapsLow + 1) * NextSecureDouble(r) + RandomCapsLow)));
+				int nCharType = Convert.ToInt32(Math.Floor((9 * NextSecureDouble(r) + 2)));
+				if (nCharType <= 3) {
+					nCharCode = Convert.ToInt32(Math.Floor(((RandomNumHigh - RandomNumLow + 1) * NextSecureDouble(r) + RandomNumLow)));
+				} else if (nCharType <= 6) {
+					nCharCode = Convert.ToInt32(Math.Floor(((RandomCapsHigh - RandomCapsLow + 1) * NextSecureDouble(r) + RandomCapsLow)));
 				} else {
-					IRandNum = Convert.ToInt32(Math.Floor(((RandomLowHigh - RandomLowLow + 1) * NextSecureDouble(r) + RandomLowLow)));
+					nCharCode = Convert.ToInt32(Math.Floor(((RandomLowHigh - RandomLowLow + 1) * NextSecureDouble(r) + RandomLowLow)));
 				}
 
-				//add the new number to the allowed character list and increment our counter
-				allowedChars += Convert.ToChar(IRandNum).ToString();
+				//add the new character to the key and increment our counter
+				sKey += Convert.ToChar(nCharCode).ToString();
 				I += 1;
 			}
 			r.Dispose();
 
-			return allowedChars;
+			return sKey;
 		}
 
 		private static double NextSecureDouble(RandomNumberGenerator rng)
