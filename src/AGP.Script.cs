@@ -115,7 +115,7 @@ namespace DORLERO
 			Project.Cancelled = false;
 			Project.ProjErr = string.Empty;
 			bool bUseGit = common.UseGitSource();
-			int nFileCount;
+			int nRetCode;
 			bool bCtrlReload = false;
 
 			string sTemplateFile = LoadTemplateDefault(Project.Template);
@@ -315,9 +315,9 @@ namespace DORLERO
 			for (int i = 1; i <= Project.ControlCount; i++) {
 				AGPControl ctrl = Project.ControlItem(i);
 				if (ctrl.CtrlType.ToLowerInvariant() != "copy" && ctrl.CtrlType.ToLowerInvariant() != "folder" && ctrl.CtrlType.ToLowerInvariant() != "system" && ctrl.CtrlType.ToLowerInvariant() != "function") {
-					nFileCount = CtrlCreateScript(ref ctrl);
-					if (nFileCount == 1) script_cnt_all += ctrl.SessionList.Count;
-					else if (nFileCount == 2) return string.Empty;
+					nRetCode = CtrlCreateScript(ref ctrl);
+					if (nRetCode == 1) script_cnt_all += ctrl.SessionList.Count;
+					else if (nRetCode == 2) return string.Empty;
 				}
 			}
 
@@ -377,8 +377,6 @@ namespace DORLERO
 				Project.GenCache.WriteCacheFile();
 			}
 
-			bool bExit = true;
-
 			for (int i = 1; i <= Project.ControlCount; i++) {
 				AGPControl ctrl = Project.ControlItem(i);
 				if (ctrl.CtrlType.ToLowerInvariant() != "copy" && ctrl.CtrlType.ToLowerInvariant() != "folder" && ctrl.CtrlType.ToLowerInvariant() != "system" && ctrl.CtrlType.ToLowerInvariant() != "function") {
@@ -393,17 +391,17 @@ namespace DORLERO
 			CreateOutputFolders();
 			int done = GenerateScript(false);
 
-			string sFile1;
+			string sScriptFile;
 			if (string.IsNullOrEmpty(Project.ProjErr) && ! AGPVars.STATUS.StatusIsCancelled()) {
-				sFile1 = common.ProperFolderName(Project.GenCache.CacheFolder) + ScriptFileName();
-				SaveDataToFile(sFile1, string.Join(string.Empty, objNodeJsScript.ToArray()).Replace("%_cnt%", gen_file_count.ToString()), false);
+				sScriptFile = common.ProperFolderName(Project.GenCache.CacheFolder) + ScriptFileName();
+				SaveDataToFile(sScriptFile, string.Join(string.Empty, objNodeJsScript.ToArray()).Replace("%_cnt%", gen_file_count.ToString()), false);
 			} else {
-				sFile1 = string.Empty;
+				sScriptFile = string.Empty;
 			}
 
 			Project.GenCache = null;
 			if (string.IsNullOrEmpty(Project.ProjErr)) {
-				result = sFile1;
+				result = sScriptFile;
 			} else {
 				result = string.Empty;
 			}
@@ -531,45 +529,45 @@ namespace DORLERO
 		}
 
 		public bool CreateSyscodeFile(string SyscodeFile, bool IsBatch = true) { // Create syscodefile
-			string sSyscodeFolder = string.Empty;
+			string sSyscodeXmlFile = string.Empty;
 			string sSyscodePrefixFile = string.Empty;
 			string sSyscodeSuffixFile = string.Empty;
 			string sPath = common.LoadRegDefault("syscode");
 			if (!string.IsNullOrEmpty(sPath)) {
-				sSyscodeFolder = common.ProperFolderName(sPath) + "syscode.xml";
+				sSyscodeXmlFile = common.ProperFolderName(sPath) + "syscode.xml";
 				sSyscodePrefixFile = common.ProperFolderName(sPath) + "syscodeprefix.js";
 				sSyscodeSuffixFile = common.ProperFolderName(sPath) + "syscodesuffix.js";
-				if (!(File.Exists(sSyscodeFolder) && File.Exists(sSyscodePrefixFile)) || (!File.Exists(sSyscodeSuffixFile))) sSyscodeFolder = string.Empty;
+				if (!(File.Exists(sSyscodeXmlFile) && File.Exists(sSyscodePrefixFile)) || (!File.Exists(sSyscodeSuffixFile))) sSyscodeXmlFile = string.Empty;
 			}
-			if (string.IsNullOrEmpty(sSyscodeFolder)) {
-				sSyscodeFolder = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "SYSCODE");
+			if (string.IsNullOrEmpty(sSyscodeXmlFile)) {
+				sSyscodeXmlFile = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "SYSCODE");
 				sSyscodePrefixFile = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "SYSCODEPREFIX");
 				sSyscodeSuffixFile = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "SYSCODESUFFIX");
 			}
-			if (string.IsNullOrEmpty(sSyscodeFolder)) return false; // No syscode
+			if (string.IsNullOrEmpty(sSyscodeXmlFile)) return false; // No syscode
 			string sSyscodeFile = SyscodeFile;
 			try {
 				if (!IsBatch) AGPVars.STATUS.DispStatus("Checking syscode.js...");
-				XmlDocument m_oDOM = new XmlDocument();
-				m_oDOM.XmlResolver = null;
-				m_oDOM.Load(sSyscodeFolder);
+				XmlDocument oDOM = new XmlDocument();
+				oDOM.XmlResolver = null;
+				oDOM.Load(sSyscodeXmlFile);
 				string sSyscodePrefix = string.IsNullOrEmpty(sSyscodePrefixFile) ? string.Empty : common.LoadFile(sSyscodePrefixFile);
 				string sSyscodeSuffix = string.IsNullOrEmpty(sSyscodeSuffixFile) ? string.Empty : common.LoadFile(sSyscodeSuffixFile);
-				string sSyscodeRecFolder = common.GetFilePath(sSyscodeFolder);
+				string sSyscodeRecFolder = common.GetFilePath(sSyscodeXmlFile);
 				string data = string.Empty;
 				string data_func = string.Empty;
 				string sPathFile;
-				XmlNode oRootNode = m_oDOM.DocumentElement;
+				XmlNode oRootNode = oDOM.DocumentElement;
 				bool needToSave = ! File.Exists(sSyscodeFile);
 				XmlNodeList aFileList = oRootNode.SelectNodes("file");
 				foreach (XmlNode oFileNode in aFileList) {
-					string sPath1 = common.GetNodeAtt(oFileNode, "value");
-					if (!string.IsNullOrEmpty(sPath1)) {
+					string sFile = common.GetNodeAtt(oFileNode, "value");
+					if (!string.IsNullOrEmpty(sFile)) {
 						string sFuncName = string.Empty;
 						string sParmName = string.Empty;
-						string sPath2 = common.ProperFolderName(sSyscodeRecFolder) + sPath1;
-						if (IsBatch) needToSave = true; else if (! CheckSyscodeFileCache(sPath1, sSyscodeRecFolder)) needToSave = true;
-						string data1 = common.LoadFile(sPath2);
+						string sFilePath = common.ProperFolderName(sSyscodeRecFolder) + sFile;
+						if (IsBatch) needToSave = true; else if (! CheckSyscodeFileCache(sFile, sSyscodeRecFolder)) needToSave = true;
+						string data1 = common.LoadFile(sFilePath);
 						bool bFunc = (common.GetNodeAtt(oFileNode, "function") == "1");
 						if (bFunc) {
 							sFuncName = common.GetNodeAtt(oFileNode, "id").Trim();
@@ -593,9 +591,9 @@ namespace DORLERO
 						}
 						data1 = dataPre + data1 + dataSuf;
 						if (!string.IsNullOrEmpty(Project.ProjErr)) {
-							Project.ProjErr = sPath1 + ": " + Project.ProjErr;
+							Project.ProjErr = sFile + ": " + Project.ProjErr;
 							data1 += "\r\n" + Project.ProjErr;
-							File.WriteAllText(common.ProperFolderName(common.GetFilePath(sSyscodeFile)) + sPath1, data1);
+							File.WriteAllText(common.ProperFolderName(common.GetFilePath(sSyscodeFile)) + sFile, data1);
 							return false;
 						}
 						if (bFunc) {
@@ -613,14 +611,14 @@ namespace DORLERO
 						if (!IsBatch) AGPVars.STATUS.DispStatus("Creating syscode.js...");
 						string varClass = "SYSTEMFUNCTIONS";
 						string varName = varClass;
-						string sScriptTransFile = data + "\r\nvar " + varName + " = {\r\n" + data_func + "\r\n};\r\n";
-						sScriptTransFile += "global.SYS = global." + varClass + " = " + varName + "; // *** Global to all modules\r\n";
-						File.WriteAllText(sSyscodeFile, sScriptTransFile);
+						string sScript = data + "\r\nvar " + varName + " = {\r\n" + data_func + "\r\n};\r\n";
+						sScript += "global.SYS = global." + varClass + " = " + varName + "; // *** Global to all modules\r\n";
+						File.WriteAllText(sSyscodeFile, sScript);
 						if (!IsBatch) {
 							foreach (XmlNode oFileNode in aFileList) {
-								string sPath1 = common.GetNodeAtt(oFileNode, "value");
-								if (!string.IsNullOrEmpty(sPath1)) {
-									SaveSyscodeFileCache(sPath1, sSyscodeRecFolder);
+								string sFile = common.GetNodeAtt(oFileNode, "value");
+								if (!string.IsNullOrEmpty(sFile)) {
+									SaveSyscodeFileCache(sFile, sSyscodeRecFolder);
 								}
 							}
 							Project.GenCache.WriteCacheFile();
@@ -631,7 +629,7 @@ namespace DORLERO
 					return false;
 				}
 			} catch (Exception ex) {
-				Project.ProjErr = "Load syscode file " + sSyscodeFolder + " failed: " + ex.Message;
+				Project.ProjErr = "Load syscode file " + sSyscodeXmlFile + " failed: " + ex.Message;
 				return false;
 			}
 		}
