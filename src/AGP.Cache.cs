@@ -197,7 +197,7 @@ namespace DORLERO
 
 						// validate file field for report
 						if (table.TblType == "REPORT" && fld.FldHtmlTag == "FILE" && 
-							(fld.FldType == 128 || fld.FldType == 204 || fld.FldType == 205)) {
+							(fld.FldType == (int)AGPVars.DataTypeEnum.adBinary || fld.FldType == (int)AGPVars.DataTypeEnum.adVarBinary || fld.FldType == (int)AGPVars.DataTypeEnum.adLongVarBinary)) {
 								var tblRptSrc = Project.DB.TableItem(table.TblRptSrc); 
 								if (tblRptSrc != null && !tblRptSrc.TblGen)
 									tblRptSrc.TblSysGenUnits = AddSysGenUnits(tblRptSrc.TblSysGenUnits, "info");
@@ -318,7 +318,7 @@ namespace DORLERO
 				Project.GenCache.AddCache(sGroup, sKey, fi.LastWriteTime, fi.Length);
 			} else if (Directory.Exists(sFile)) { // folder exists
 				var di = new DirectoryInfo(sFile);
-				Project.GenCache.AddCache(sGroup, sKey, di.LastWriteTime, (long)0);
+				Project.GenCache.AddCache(sGroup, sKey, di.LastWriteTime, 0);
 			}
 		}
 
