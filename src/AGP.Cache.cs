@@ -84,48 +84,48 @@ namespace DORLERO
 			} // end security table
 
 			// validate master/detail
-			var aTodel = new List<Tuple<string, string>>();
+			var aMasterDetailsToDel = new List<Tuple<string, string>>();
 			foreach (var masterdetail in Project.MasterDetails) {
 				var tblmaster = Project.DB.TableItem(masterdetail.MasterTable);
 				var tbldetail = Project.DB.TableItem(masterdetail.DetailTable);
-				bool exists1 = (tblmaster != null);
-				bool exists2 = (tbldetail != null);
-				if (exists1 && exists2) {
+				bool masterValid = (tblmaster != null);
+				bool detailValid = (tbldetail != null);
+				if (masterValid && detailValid) {
 					foreach (var relation in masterdetail.Relations) {
-						if (!tblmaster.FieldExist(relation.MasterField)) exists1 = false;
-						if (!tbldetail.FieldExist(relation.DetailField)) exists2 = false;
+						if (!tblmaster.FieldExist(relation.MasterField)) masterValid = false;
+						if (!tbldetail.FieldExist(relation.DetailField)) detailValid = false;
 					}
 				}
 
 				// delete any master/detail if not valid
-				if (exists1 && exists2) {}
+				if (masterValid && detailValid) {}
 				else {
-					aTodel.Add(Tuple.Create(masterdetail.MasterTable, masterdetail.DetailTable)); // add to remove
+					aMasterDetailsToDel.Add(Tuple.Create(masterdetail.MasterTable, masterdetail.DetailTable)); // add to remove
 				}
 			}
-			foreach (var t1 in aTodel)
-				Project.DeleteMasterDetail(t1.Item1, t1.Item2);
+			foreach (var md in aMasterDetailsToDel)
+				Project.DeleteMasterDetail(md.Item1, md.Item2);
 
 			// validate menus
-			var aTodel2 = new List<int>();
+			var aMenuIdsToDel = new List<int>();
 			foreach (var menu in Project._Menus) {
 				if (!menu.MenuCustomUrl) {
 					if (menu.MenuType == "Table" && !Project.DB.TableExist(menu.MenuUrl)) {
-						aTodel2.Add(menu.MenuId);
+						aMenuIdsToDel.Add(menu.MenuId);
 					}
 					else if (menu.MenuType == "Chart") {
 						if (menu.MenuUrl.Contains("|")) {
 							var TableName = menu.MenuUrl.Split('|')[0];
 							var ChartName = menu.MenuUrl.Split('|')[1];
 							if (!Project.DB.TableExist(TableName))
-								aTodel2.Add(menu.MenuId);
+								aMenuIdsToDel.Add(menu.MenuId);
 							else if (!Project.DB.TableItem(TableName).ChartExist(ChartName))
-								aTodel2.Add(menu.MenuId);
+								aMenuIdsToDel.Add(menu.MenuId);
 						}
 					}
 				}
 			}
-			foreach (int i in aTodel2)
+			foreach (int i in aMenuIdsToDel)
 				Project.DeleteMenu(i);
 
 			// validate tables / fields
@@ -215,9 +215,9 @@ namespace DORLERO
 			} // end tables
 
 			// validate AuditTrailTable
-			bool flag = false;
-			bool.TryParse(Convert.ToString(GetV("AuditTrailToDB")), out flag);
-			if (flag) {
+			bool bAuditTrailToDB = false;
+			bool.TryParse(Convert.ToString(GetV("AuditTrailToDB")), out bAuditTrailToDB);
+			if (bAuditTrailToDB) {
 				string s = Convert.ToString(GetV("AuditTrailTable"));
 				var t = Project.DB.TableItem(s);
 				if (t != null && !t.TblGen)
@@ -351,10 +351,10 @@ namespace DORLERO
 				return false;
 
 			// check project version
-			int i = CheckVersion(AGPVars.ProductVersion, Project.ExtControlFileMetaData["version"]);
+			int nVerCheck = CheckVersion(AGPVars.ProductVersion, Project.ExtControlFileMetaData["version"]);
 
 			// project version is not same as product version
-			if (i < -1 || i > +1) {
+			if (nVerCheck < -1 || nVerCheck > +1) {
 				AGPVars.p_projerrcode = 3; // invalid version
 				AGPVars.p_projver_ext = Project.ExtControlFileMetaData["version"];
 				return false;
@@ -371,8 +371,8 @@ namespace DORLERO
 			}
 
 			// loop through all controls
-			for (int i2 = 0; i2 < Project.ExtControls.Count; i2++) {
-				var nCtrl = Project.ExtControls.ElementAt(i2);
+			for (int i = 0; i < Project.ExtControls.Count; i++) {
+				var nCtrl = Project.ExtControls.ElementAt(i);
 				nCtrl.CtrlExt = sExtensionName;
 				if (nCtrl.CtrlAction == "add") {
 					Project.AddControl(nCtrl);
@@ -514,15 +514,15 @@ namespace DORLERO
 
 			// check control output file
 			string sTmpFileName = common.GetFileName(GetTmpFileName(Ctrl)); // temp file name
-			var dt2 = Project.GenCache.GetCacheDate(Project.GenCacheExt, sTmpFileName); // cache date
-			if (dt2 == DateTime.MinValue) {
+			var dtCache = Project.GenCache.GetCacheDate(Project.GenCacheExt, sTmpFileName); // cache date
+			if (dtCache == DateTime.MinValue) {
 				Ctrl.CtrlGen = true; // regenerate (file date has changed)
 				return 1; // file date has changed
 			}
 
 			// Check temp file
-			string sPath2 = GetTmpFileName(Ctrl);
-			if (!File.Exists(sPath2)) {
+			string sTmpFile = GetTmpFileName(Ctrl);
+			if (!File.Exists(sTmpFile)) {
 				Ctrl.CtrlGen = true; // regenerate (file date has changed)
 				return 1; // file date has changed
 			}
@@ -532,9 +532,9 @@ namespace DORLERO
 			if (!string.IsNullOrEmpty(sKey)) {
 				var aIFile = Ctrl.CtrlIFiles.Split(','); //Input Files
 				foreach (var sFile in aIFile) {
-					var sPath3 = common.ProperFolderName(AGPVars.CurrentFolder) + sFile.Trim();
-					if (File.Exists(sPath3)) { // input file found
-						int retcode = CheckFileCache(Ctrl.CtrlID, sFile.Trim(), AGPVars.CurrentFolder, dt2);
+					var sIFilePath = common.ProperFolderName(AGPVars.CurrentFolder) + sFile.Trim();
+					if (File.Exists(sIFilePath)) { // input file found
+						int retcode = CheckFileCache(Ctrl.CtrlID, sFile.Trim(), AGPVars.CurrentFolder, dtCache);
 						if (retcode != 0) {
 							Ctrl.CtrlGen = true; // regenerate
 							return retcode;
@@ -559,7 +559,7 @@ namespace DORLERO
 						sPath = common.ProperFolderName(sDefaultTemplateFolder) + sKey.Trim();
 					}
 					if (File.Exists(sPath)) { // input file found
-						int retcode = CheckFileCache(Ctrl.CtrlID, sKey, sDefaultTemplateFolder, dt2);
+						int retcode = CheckFileCache(Ctrl.CtrlID, sKey, sDefaultTemplateFolder, dtCache);
 						if (retcode != 0) {
 							Ctrl.CtrlGen = true; // regenerate
 							return retcode;
