@@ -35,9 +35,7 @@ namespace DORLERO
 
       AGPVars.GenAllFiles = GetVBoolean("GenAll");
 
-      string capt;
-      capt = "Preparing for generation";
-      AGPVars.STATUS.ShowStatus2(lhWnd, capt);
+      AGPVars.STATUS.ShowStatus2(lhWnd, "Preparing for generation");
       AGPVars.STATUS.DispStatus("Please wait...");
 
       SetDefaultLogo();
@@ -575,8 +573,7 @@ namespace DORLERO
       try
       {
         JObject joTemplate = JObject.Parse(Template);
-        var shContent = joTemplate["id"];
-        var sId = shContent.ToString();
+        var sId = joTemplate["id"].ToString();
         if (!string.IsNullOrEmpty(sId))
         {
           if (Project.ExtensionExist(sId))
@@ -647,9 +644,7 @@ namespace DORLERO
       {
         if (cnt <= 0) cnt = 20;
 
-        string capt;
-        capt = "Getting project versions";
-        AGPVars.STATUS.ShowStatus2(lhWnd, capt);
+        AGPVars.STATUS.ShowStatus2(lhWnd, "Getting project versions");
         AGPVars.STATUS.DispStatus("Please wait...");
 
         var projName = common.GetFileNameWithoutExtension(projFile);
@@ -736,9 +731,7 @@ namespace DORLERO
           return false;
         }
 
-        string capt;
-        capt = "Restoring project";
-        AGPVars.STATUS.ShowStatus2(lhWnd, capt);
+        AGPVars.STATUS.ShowStatus2(lhWnd, "Restoring project");
         AGPVars.STATUS.DispStatus("Please wait...");
 
         using (var gitRepo = new Repository(backupFolder))
@@ -800,9 +793,7 @@ namespace DORLERO
 
       try
       {
-        string capt;
-        capt = "Saving project version";
-        AGPVars.STATUS.ShowStatus2(lhWnd, capt);
+        AGPVars.STATUS.ShowStatus2(lhWnd, "Saving project version");
         AGPVars.STATUS.DispStatus("Please wait...");
 
         var backupFolder = AGPVars.BackupFolder.Replace('\\', Path.DirectorySeparatorChar); // the native git library takes only the platform's separators
