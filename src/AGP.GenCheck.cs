@@ -175,22 +175,22 @@ namespace DORLERO
             else if (nExtension.IsEditTemplate) nExtension.Folder = GetEditTemplateExtensionFolder(AGPVars.ProductName, AGPVars.ProductVersion, nExtension.XmlFile);
             else nExtension.Folder = GetExtensionFolder(AGPVars.ProductName, AGPVars.ProductVersion, nExtension.XmlFile, false);
 
-          	var sXmlFile = nExtension.Template;
-            if (!string.IsNullOrEmpty(sXmlFile))
+          	var sExtTemplate = nExtension.Template;
+            if (!string.IsNullOrEmpty(sExtTemplate))
             {
-              var nDot = sXmlFile.LastIndexOf(".") + 1;
-              if (nDot > 0) sXmlFile = sXmlFile.Substring(0, nDot - 1);
-              sXmlFile = common.ProperFolderName(nExtension.Folder) + sXmlFile;
+              var nDot = sExtTemplate.LastIndexOf(".") + 1;
+              if (nDot > 0) sExtTemplate = sExtTemplate.Substring(0, nDot - 1);
+              sExtTemplate = common.ProperFolderName(nExtension.Folder) + sExtTemplate;
               var sItem = nExtension.Name;
-              var sExtExtensionFolder = GetTemplateFolder(sXmlFile, sItem, true, true, true, true);
-              if (string.IsNullOrEmpty(sExtExtensionFolder))
+              var sExtFolder = GetTemplateFolder(sExtTemplate, sItem, true, true, true, true);
+              if (string.IsNullOrEmpty(sExtFolder))
               {
                 Project.ProjErr = "Get extension (" + sItem + ") folder failed. " + Project.ProjErr;
                 AGPVars.STATUS.CloseStatus();
                 return 0;
               }
 
-              CopyGitSource(sGitCache, sXmlFile, sExtExtensionFolder);
+              CopyGitSource(sGitCache, sExtTemplate, sExtFolder);
               if (!string.IsNullOrEmpty(Project.ProjErr))
               {
                 AGPVars.STATUS.CloseStatus();
@@ -235,29 +235,29 @@ namespace DORLERO
             {}
           }
 
-          var sXmlFile = nExtension.Template;
-          if (!string.IsNullOrEmpty(sXmlFile))
+          var sExtTemplate = nExtension.Template;
+          if (!string.IsNullOrEmpty(sExtTemplate))
           {
-            sXmlFile = common.ProperFolderName(nExtension.Folder) + sXmlFile;
+            sExtTemplate = common.ProperFolderName(nExtension.Folder) + sExtTemplate;
             var sItem = nExtension.Name;
-            var sExtExtensionFolder = string.Empty;
+            var sExtFolder = string.Empty;
             if (bUseGit)
             {
-              sExtExtensionFolder = GetTemplateFolder(sXmlFile, sItem, true, true, true, true);
+              sExtFolder = GetTemplateFolder(sExtTemplate, sItem, true, true, true, true);
             }
             else
             {
-              var n = CheckCache("extension", sItem, sXmlFile);
-              sExtExtensionFolder = GetTemplateFolder(sXmlFile, sItem, true, true, (n > 0), false);
+              var n = CheckCache("extension", sItem, sExtTemplate);
+              sExtFolder = GetTemplateFolder(sExtTemplate, sItem, true, true, (n > 0), false);
             }
-            if (string.IsNullOrEmpty(sExtExtensionFolder))
+            if (string.IsNullOrEmpty(sExtFolder))
             {
               Project.ProjErr = "Get extension (" + sItem + ") folder failed. " + Project.ProjErr;
               AGPVars.STATUS.CloseStatus();
               return 0;
             }
 
-            MergeExtension(sExtExtensionFolder, sItem);
+            MergeExtension(sExtFolder, sItem);
           }
         }
       }
@@ -629,10 +629,10 @@ namespace DORLERO
       AGPVars.ExtensionRootFolder = AGPVars.TemplateRootFolder + "\\extensions";
       common.ForceFolder(AGPVars.ExtensionRootFolder);
 
-      var sFolder2 = AGPVars.TemplateRootFolder + "\\" + ItemName;
-      common.ForceFolder(sFolder2);
+      var sItemFolder = AGPVars.TemplateRootFolder + "\\" + ItemName;
+      common.ForceFolder(sItemFolder);
 
-      return sFolder2;
+      return sItemFolder;
     }
 
     public int GetProjectCommits(string projFile, int cnt)
@@ -669,12 +669,12 @@ namespace DORLERO
           // topological order: the git library's file history fails on time order when commits share a second
           foreach (var commit in gitRepo.Commits.QueryBy(projFileRelPath, new CommitFilter { SortBy = CommitSortStrategies.Topological }).Select(x => x.Commit).Take(cnt))
           {
-            var tmpAGPProjectCommit = new AGProjectCommit();
-            tmpAGPProjectCommit.CommitId = commit.Id.ToString();
-            tmpAGPProjectCommit.Author = commit.Author.Name;
-            tmpAGPProjectCommit._CommitDate = commit.Author.When;
-            tmpAGPProjectCommit.Message = commit.MessageShort;
-            Project._ProjectCommits.Add(tmpAGPProjectCommit);
+            var projectCommit = new AGProjectCommit();
+            projectCommit.CommitId = commit.Id.ToString();
+            projectCommit.Author = commit.Author.Name;
+            projectCommit._CommitDate = commit.Author.When;
+            projectCommit.Message = commit.MessageShort;
+            Project._ProjectCommits.Add(projectCommit);
           }
 
           AGPVars.STATUS.CloseStatus();
@@ -821,7 +821,7 @@ namespace DORLERO
         using (var gitRepo = new Repository(backupFolder))
         {
           var fileStat = gitRepo.RetrieveStatus(projFileRelPath);
-          if ((fileStat != FileStatus.Nonexistent) && !(fileStat == 0))
+          if ((fileStat != FileStatus.Nonexistent) && !(fileStat == FileStatus.Unaltered))
           {
             Commands.Stage(gitRepo, projFileRelPath);
 
@@ -859,8 +859,8 @@ namespace DORLERO
 
     public bool UseProjectVersioning()
     {
-      var bUse = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "UseProjectVersioning");
-      return (!string.IsNullOrEmpty(bUse) && bUse.ToLowerInvariant() == "true");
+      var sUse = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "UseProjectVersioning");
+      return (!string.IsNullOrEmpty(sUse) && sUse.ToLowerInvariant() == "true");
     }
   }
 }
