@@ -66,12 +66,11 @@ namespace DORLERO
 
         internal bool GetVBoolean(string Name)
         {
-            object obj = GetV(Name);
-            bool result2;
-            bool result = ((!(obj is bool))
-                ? ((!(obj is string)) ? (bool.TryParse(Convert.ToString(obj), out result2) && result2) : (Convert.ToString(obj) == "1"))
-                : ((bool)obj));
-            return result;
+            object value = GetV(Name);
+            bool parsed;
+            return ((!(value is bool))
+                ? ((!(value is string)) ? (bool.TryParse(Convert.ToString(value), out parsed) && parsed) : (Convert.ToString(value) == "1"))
+                : ((bool)value));
         }
 
         public object GetV(string Name)
@@ -81,27 +80,27 @@ namespace DORLERO
             {
                 return property.GetValue(Project, null);
             }
-            AGPProject.AGProperty aGProperty = Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
-            if (aGProperty != null)
+            AGPProject.AGProperty prop = Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
+            if (prop != null)
             {
-                return aGProperty.Value;
+                return prop.Value;
             }
-            string value = Project.Settings.LoadSettingType("Project", Name);
-            if (string.IsNullOrEmpty(value))
+            string type = Project.Settings.LoadSettingType("Project", Name);
+            if (string.IsNullOrEmpty(type))
             {
-                value = "String";
+                type = "String";
             }
-            string text = Project.Settings.LoadSettingValue("Project", Name);
-            if (!string.IsNullOrEmpty(text))
+            string value = Project.Settings.LoadSettingValue("Project", Name);
+            if (!string.IsNullOrEmpty(value))
             {
-                aGProperty = new AGPProject.AGProperty
+                prop = new AGPProject.AGProperty
                 {
                     Id = Name,
-                    Type = value,
-                    Value = text
+                    Type = type,
+                    Value = value
                 };
-                Project.Properties.Add(aGProperty);
-                return text;
+                Project.Properties.Add(prop);
+                return value;
             }
             return string.Empty;
         }
@@ -134,8 +133,7 @@ namespace DORLERO
             {
                 return true;
             }
-            AGPProject.AGProperty aGProperty = Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
-            return aGProperty != null;
+            return Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name) != null;
         }
 
         private string GetValueType(object Value)
@@ -165,42 +163,42 @@ namespace DORLERO
 
         private void SetProperty(string Name, object Value)
         {
-            AGPProject.AGProperty aGProperty = Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
-            string value = Project.Settings.LoadSettingType("Project", Name);
-            if (string.IsNullOrEmpty(value))
+            AGPProject.AGProperty prop = Project.Properties.Find((AGPProject.AGProperty p) => p.Id == Name);
+            string type = Project.Settings.LoadSettingType("Project", Name);
+            if (string.IsNullOrEmpty(type))
             {
-                value = GetValueType(Value);
+                type = GetValueType(Value);
             }
-            if (aGProperty == null)
+            if (prop == null)
             {
-                aGProperty = new AGPProject.AGProperty
+                prop = new AGPProject.AGProperty
                 {
                     Id = Name,
-                    Type = value
+                    Type = type
                 };
-                Project.Properties.Add(aGProperty);
+                Project.Properties.Add(prop);
             }
-            aGProperty.Value = common.cData2(Value, value);
+            prop.Value = common.cData2(Value, type);
         }
 
         private void SetProperty_Loaded(string Name, object Value)
         {
-            AGPProject.AGProperty aGProperty = AGPVars.Properties_Loaded.Find((AGPProject.AGProperty p) => p.Id == Name);
-            string value = Project.Settings.LoadSettingType("Project", Name);
-            if (string.IsNullOrEmpty(value))
+            AGPProject.AGProperty prop = AGPVars.Properties_Loaded.Find((AGPProject.AGProperty p) => p.Id == Name);
+            string type = Project.Settings.LoadSettingType("Project", Name);
+            if (string.IsNullOrEmpty(type))
             {
-                value = GetValueType(Value);
+                type = GetValueType(Value);
             }
-            if (aGProperty == null)
+            if (prop == null)
             {
-                aGProperty = new AGPProject.AGProperty
+                prop = new AGPProject.AGProperty
                 {
                     Id = Name,
-                    Type = value
+                    Type = type
                 };
-                AGPVars.Properties_Loaded.Add(aGProperty);
+                AGPVars.Properties_Loaded.Add(prop);
             }
-            aGProperty.Value = common.cData2(Value, value);
+            prop.Value = common.cData2(Value, type);
         }
 
         public string ReadRegValue(string sClass, string sSection, string sKey)
