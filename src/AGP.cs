@@ -253,12 +253,12 @@ namespace DORLERO
                 return false;
             if (Extensions.Add(sName))
             {
-                AGPExtension aGPExtension = Extensions.Item(sName);
-                aGPExtension.XmlFile = sXmlFile;
-                aGPExtension.Template = ExtensionTemplateFile(viewTemplateExtensionFolder, sXmlFile);
-                aGPExtension.Enabled = true;
-                aGPExtension.IsViewTemplate = true;
-                aGPExtension.Folder = viewTemplateExtensionFolder;
+                AGPExtension extension = Extensions.Item(sName);
+                extension.XmlFile = sXmlFile;
+                extension.Template = ExtensionTemplateFile(viewTemplateExtensionFolder, sXmlFile);
+                extension.Enabled = true;
+                extension.IsViewTemplate = true;
+                extension.Folder = viewTemplateExtensionFolder;
                 return true;
             }
             return false;
@@ -298,12 +298,12 @@ namespace DORLERO
                 return false;
             if (Extensions.Add(sName))
             {
-                AGPExtension aGPExtension = Extensions.Item(sName);
-                aGPExtension.XmlFile = sXmlFile;
-                aGPExtension.Template = ExtensionTemplateFile(editTemplateExtensionFolder, sXmlFile);
-                aGPExtension.Enabled = true;
-                aGPExtension.IsEditTemplate = true;
-                aGPExtension.Folder = editTemplateExtensionFolder;
+                AGPExtension extension = Extensions.Item(sName);
+                extension.XmlFile = sXmlFile;
+                extension.Template = ExtensionTemplateFile(editTemplateExtensionFolder, sXmlFile);
+                extension.Enabled = true;
+                extension.IsEditTemplate = true;
+                extension.Folder = editTemplateExtensionFolder;
                 return true;
             }
             return false;
@@ -316,23 +316,23 @@ namespace DORLERO
             {
                 if (Project.AddExtension(sName))
                 {
-                    AGPExtension aGPExtension = Project.ExtensionItem(sName);
-                    aGPExtension.Template = sTemplate;
-                    aGPExtension.XmlFile = sXmlFile;
-                    aGPExtension.Enabled = true;
+                    AGPExtension extension = Project.ExtensionItem(sName);
+                    extension.Template = sTemplate;
+                    extension.XmlFile = sXmlFile;
+                    extension.Enabled = true;
                 }
                 return false;
             }
             if (Project.AddExtension(sName))
             {
-                AGPExtension aGPExtension2 = Project.ExtensionItem(sName);
-                aGPExtension2.Template = sTemplate;
-                aGPExtension2.Folder = extensionFolder;
-                aGPExtension2.XmlFile = sXmlFile;
-                aGPExtension2.Enabled = true;
+                AGPExtension extension = Project.ExtensionItem(sName);
+                extension.Template = sTemplate;
+                extension.Folder = extensionFolder;
+                extension.XmlFile = sXmlFile;
+                extension.Enabled = true;
                 if (!string.IsNullOrEmpty(sXmlFile))
                 {
-                    string path = common.ProperFolderName(aGPExtension2.Folder) + sXmlFile;
+                    string path = common.ProperFolderName(extension.Folder) + sXmlFile;
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -341,22 +341,22 @@ namespace DORLERO
                         XmlElement documentElement = xmlDocument.DocumentElement;
                         XmlNode xmlNode = documentElement.SelectSingleNode("//file");
                         if (!string.IsNullOrEmpty(xmlNode.InnerText))
-                            aGPExtension2.Template = xmlNode.InnerText;
-                        AGPExtProj pROJ = aGPExtension2.PROJ;
+                            extension.Template = xmlNode.InnerText;
+                        AGPExtProj extProj = extension.PROJ;
                         xmlNode = documentElement.SelectSingleNode("//Project");
-                        string b2 = common.LoadNodeCondition(xmlNode);
-                        if (CheckCond(b2, null))
+                        string condition = common.LoadNodeCondition(xmlNode);
+                        if (CheckCond(condition, null))
                         {
-                            pROJ.ExtProperties.Load(documentElement, "//Project/Attribute", ref pROJ.Properties, true);
+                            extProj.ExtProperties.Load(documentElement, "//Project/Attribute", ref extProj.Properties, true);
                         }
                         if (DBCnt != 0)
                         {
-                            AGPExtDb dB = pROJ.DB;
+                            AGPExtDb extDb = extProj.DB;
                             xmlNode = documentElement.SelectSingleNode("//Project/Database");
-                            b2 = common.LoadNodeCondition(xmlNode);
-                            if (CheckCond(b2, null))
+                            condition = common.LoadNodeCondition(xmlNode);
+                            if (CheckCond(condition, null))
                             {
-                                dB.ExtProperties.Load(documentElement, "//Project/Database/Attribute", ref dB.Properties, true);
+                                extDb.ExtProperties.Load(documentElement, "//Project/Database/Attribute", ref extDb.Properties, true);
                             }
                             xmlNode = documentElement.SelectSingleNode("//Project/Database/Table");
                             if (xmlNode != null)
@@ -372,22 +372,21 @@ namespace DORLERO
                                         {
                                             continue;
                                         }
-                                        AGPExtTable aGPExtTable = dB.TableItem(item.TblName);
                                     }
                                     xmlNode = documentElement.SelectSingleNode("//Project/Database/Table/Chart");
                                     if (xmlNode != null)
                                     {
-                                        foreach (AGPChart _Chart in item._Charts)
+                                        foreach (AGPChart chart in item._Charts)
                                         {
-                                            AddExtendedChart(sName, item.TblName, _Chart.ChartName, documentElement);
+                                            AddExtendedChart(sName, item.TblName, chart.ChartName, documentElement);
                                         }
                                     }
                                     xmlNode = documentElement.SelectSingleNode("//Project/Database/Table/Field");
                                     if (xmlNode != null)
                                     {
-                                        foreach (AGPField _Field in item._Fields)
+                                        foreach (AGPField field in item._Fields)
                                         {
-                                            AddExtendedField(sName, item.TblName, _Field.FldName, documentElement);
+                                            AddExtendedField(sName, item.TblName, field.FldName, documentElement);
                                         }
                                     }
                                 }
@@ -405,51 +404,51 @@ namespace DORLERO
 
         private string GetExtensionFolder(string sProductName, string sProductVer, string sXmlFile, bool bAlwaysLoadFromRegistry = false)
         {
-            string text = bAlwaysLoadFromRegistry ? string.Empty : common.LoadRegDefault("ExtensionFolder");
+            string folder = bAlwaysLoadFromRegistry ? string.Empty : common.LoadRegDefault("ExtensionFolder");
             string sClass = "Software\\" + sProductName + "\\" + sProductVer + "\\Extensions";
-            if (string.IsNullOrEmpty(text))
+            if (string.IsNullOrEmpty(folder))
             {
                 common.reg_ValueKey = "SourceFolder";
-                text = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
+                folder = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
             }
-            if (!string.IsNullOrEmpty(text) && File.Exists(common.ProperFolderName(text) + sXmlFile))
-                return text;
-            text = bAlwaysLoadFromRegistry ? string.Empty : common.LoadRegDefault("ExtensionFolder2");
-            if (string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(folder) && File.Exists(common.ProperFolderName(folder) + sXmlFile))
+                return folder;
+            folder = bAlwaysLoadFromRegistry ? string.Empty : common.LoadRegDefault("ExtensionFolder2");
+            if (string.IsNullOrEmpty(folder))
             {
                 common.reg_ValueKey = "SourceFolder2";
-                text = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
+                folder = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
             }
-            if (!string.IsNullOrEmpty(text) && File.Exists(common.ProperFolderName(text) + sXmlFile))
-                return text;
+            if (!string.IsNullOrEmpty(folder) && File.Exists(common.ProperFolderName(folder) + sXmlFile))
+                return folder;
             return string.Empty;
         }
 
         private string GetViewTemplateExtensionFolder(string sProductName, string sProductVer, string sXmlFile)
         {
-            string text = common.LoadRegDefault("CustomViewTagsFolder");
-            if (string.IsNullOrEmpty(text))
+            string folder = common.LoadRegDefault("CustomViewTagsFolder");
+            if (string.IsNullOrEmpty(folder))
             {
                 string sClass = "Software\\" + sProductName + "\\" + sProductVer + "\\Extensions";
                 common.reg_ValueKey = "CustomViewTagsFolder";
-                text = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
+                folder = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
             }
-            if (File.Exists(common.ProperFolderName(text) + sXmlFile))
-                return text;
+            if (File.Exists(common.ProperFolderName(folder) + sXmlFile))
+                return folder;
             return string.Empty;
         }
 
         private string GetEditTemplateExtensionFolder(string sProductName, string sProductVer, string sXmlFile)
         {
-            string text = common.LoadRegDefault("CustomEditTagsFolder");
-            if (string.IsNullOrEmpty(text))
+            string folder = common.LoadRegDefault("CustomEditTagsFolder");
+            if (string.IsNullOrEmpty(folder))
             {
                 string sClass = "Software\\" + sProductName + "\\" + sProductVer + "\\Extensions";
                 common.reg_ValueKey = "CustomEditTagsFolder";
-                text = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
+                folder = common.LoadRegValue("HKCU", sClass, common.reg_ValueKey);
             }
-            if (File.Exists(common.ProperFolderName(text) + sXmlFile))
-                return text;
+            if (File.Exists(common.ProperFolderName(folder) + sXmlFile))
+                return folder;
             return string.Empty;
         }
 
@@ -477,13 +476,13 @@ namespace DORLERO
                     xpath = "//Project/Attribute";
                     break;
             }
-            string text = string.Empty;
-            string text2 = string.Empty;
+            string name = string.Empty;
+            string type = string.Empty;
             string value = string.Empty;
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null)
             {
-                string path = common.ProperFolderName(aGPExtension.Folder) + aGPExtension.XmlFile;
+                string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                 try
                 {
                     XmlDocument xmlDocument = new XmlDocument();
@@ -492,17 +491,17 @@ namespace DORLERO
                     XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes(xpath);
                     foreach (XmlNode item in xmlNodeList)
                     {
-                        text = common.GetNodeAtt(item, "name");
-                        if (text == sAttName)
+                        name = common.GetNodeAtt(item, "name");
+                        if (name == sAttName)
                         {
-                            text2 = common.GetNodeAtt(item, "type");
-                            if (string.IsNullOrEmpty(text2))
-                                text2 = "String";
+                            type = common.GetNodeAtt(item, "type");
+                            if (string.IsNullOrEmpty(type))
+                                type = "String";
                             value = common.GetNodeAtt(item, "default");
                             break;
                         }
                     }
-                    return common.cData(value, text2);
+                    return common.cData(value, type);
                 }
                 catch
                 {
@@ -513,10 +512,10 @@ namespace DORLERO
 
         public bool SetExtProjAtt(string sExtName, string sAttName, object val)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ != null && aGPExtension.PROJ.ExtProperties != null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ != null && extension.PROJ.ExtProperties != null)
             {
-                aGPExtension.PROJ.ExtProperties.SetProperty(ref aGPExtension.PROJ.Properties, sAttName, val);
+                extension.PROJ.ExtProperties.SetProperty(ref extension.PROJ.Properties, sAttName, val);
                 return true;
             }
             return false;
@@ -524,20 +523,20 @@ namespace DORLERO
 
         public object GetExtProjAtt(string sExtName, string sAttName)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.ExtProperties.PropertyExists(aGPExtension.PROJ.Properties, sAttName))
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ.ExtProperties.PropertyExists(extension.PROJ.Properties, sAttName))
             {
-                return aGPExtension.PROJ.ExtProperties.GetProperty(aGPExtension.PROJ.Properties, sAttName);
+                return extension.PROJ.ExtProperties.GetProperty(extension.PROJ.Properties, sAttName);
             }
             return null;
         }
 
         public bool SetExtDbAtt(string sExtName, string sAttName, string val)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ != null && aGPExtension.PROJ.DB != null && aGPExtension.PROJ.DB.ExtProperties != null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ != null && extension.PROJ.DB != null && extension.PROJ.DB.ExtProperties != null)
             {
-                aGPExtension.PROJ.DB.ExtProperties.SetProperty(ref aGPExtension.PROJ.DB.Properties, sAttName, val);
+                extension.PROJ.DB.ExtProperties.SetProperty(ref extension.PROJ.DB.Properties, sAttName, val);
                 return true;
             }
             return false;
@@ -545,10 +544,10 @@ namespace DORLERO
 
         public object GetExtDbAtt(string sExtName, string sAttName)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.ExtProperties.PropertyExists(aGPExtension.PROJ.DB.Properties, sAttName))
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ.DB.ExtProperties.PropertyExists(extension.PROJ.DB.Properties, sAttName))
             {
-                return aGPExtension.PROJ.DB.ExtProperties.GetProperty(aGPExtension.PROJ.DB.Properties, sAttName);
+                return extension.PROJ.DB.ExtProperties.GetProperty(extension.PROJ.DB.Properties, sAttName);
             }
             return null;
         }
@@ -557,13 +556,13 @@ namespace DORLERO
         {
             if (Project.DB.TableItem(sTblName) == null)
                 return false;
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null)
             {
-                AGPExtDb dB = aGPExtension.PROJ.DB;
-                if (!dB.TableExist(sTblName))
+                AGPExtDb extDb = extension.PROJ.DB;
+                if (!extDb.TableExist(sTblName))
                 {
-                    string path = common.ProperFolderName(aGPExtension.Folder) + aGPExtension.XmlFile;
+                    string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -576,7 +575,7 @@ namespace DORLERO
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = dB.TableItem(sTblName);
+                AGPExtTable aGPExtTable = extDb.TableItem(sTblName);
                 if (aGPExtTable != null)
                 {
                     aGPExtTable.ExtProperties.SetProperty(ref aGPExtTable.Properties, sAttName, val);
@@ -591,10 +590,10 @@ namespace DORLERO
             AGPTable aGPTable = Project.DB.TableItem(sTblName);
             if (aGPTable == null)
                 return null;
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.TableExist(sTblName))
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ.DB.TableExist(sTblName))
             {
-                return aGPExtension.PROJ.DB.TableItem(sTblName).ExtProperties.GetProperty(aGPExtension.PROJ.DB.TableItem(sTblName).Properties, sAttName);
+                return extension.PROJ.DB.TableItem(sTblName).ExtProperties.GetProperty(extension.PROJ.DB.TableItem(sTblName).Properties, sAttName);
             }
             return null;
         }
@@ -609,13 +608,13 @@ namespace DORLERO
             {
                 return false;
             }
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null)
             {
-                AGPExtDb dB = aGPExtension.PROJ.DB;
-                if (!dB.TableExist(sTblName))
+                AGPExtDb extDb = extension.PROJ.DB;
+                if (!extDb.TableExist(sTblName))
                 {
-                    string path = common.ProperFolderName(aGPExtension.Folder) + aGPExtension.XmlFile;
+                    string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -628,19 +627,19 @@ namespace DORLERO
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = dB.TableItem(sTblName);
+                AGPExtTable aGPExtTable = extDb.TableItem(sTblName);
                 if (aGPExtTable != null)
                 {
                     if (!aGPExtTable.ChartExist(sChartName))
                     {
-                        string path2 = common.ProperFolderName(aGPExtension.Folder) + aGPExtension.XmlFile;
+                        string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                         try
                         {
-                            XmlDocument xmlDocument2 = new XmlDocument();
-                            xmlDocument2.XmlResolver = null;
-                            xmlDocument2.Load(path2);
-                            XmlNode documentElement2 = xmlDocument2.DocumentElement;
-                            AddExtendedChart(sExtName, sTblName, sChartName, documentElement2);
+                            XmlDocument xmlDocument = new XmlDocument();
+                            xmlDocument.XmlResolver = null;
+                            xmlDocument.Load(path);
+                            XmlNode documentElement = xmlDocument.DocumentElement;
+                            AddExtendedChart(sExtName, sTblName, sChartName, documentElement);
                         }
                         catch
                         {
@@ -665,10 +664,10 @@ namespace DORLERO
             AGPChart aGPChart = aGPTable.ChartItem(sChartName);
             if (aGPChart == null)
                 return null;
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.TableExist(sTblName) && aGPExtension.PROJ.DB.TableItem(sTblName).ChartExist(sChartName))
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ.DB.TableExist(sTblName) && extension.PROJ.DB.TableItem(sTblName).ChartExist(sChartName))
             {
-                AGPExtChart aGPExtChart = aGPExtension.PROJ.DB.TableItem(sTblName).ChartItem(sChartName);
+                AGPExtChart aGPExtChart = extension.PROJ.DB.TableItem(sTblName).ChartItem(sChartName);
                 return aGPExtChart.ExtProperties.GetProperty(aGPExtChart.Properties, sAttName);
             }
             return null;
@@ -684,13 +683,13 @@ namespace DORLERO
             {
                 return false;
             }
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null)
             {
-                AGPExtDb dB = aGPExtension.PROJ.DB;
-                if (!dB.TableExist(sTblName))
+                AGPExtDb extDb = extension.PROJ.DB;
+                if (!extDb.TableExist(sTblName))
                 {
-                    string path = common.ProperFolderName(aGPExtension.Folder) + aGPExtension.XmlFile;
+                    string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                     try
                     {
                         XmlDocument xmlDocument = new XmlDocument();
@@ -703,19 +702,19 @@ namespace DORLERO
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = dB.TableItem(sTblName);
+                AGPExtTable aGPExtTable = extDb.TableItem(sTblName);
                 if (aGPExtTable != null)
                 {
                     if (!aGPExtTable.FieldExist(sFldName))
                     {
-                        string path2 = common.ProperFolderName(aGPExtension.Folder) + aGPExtension.XmlFile;
+                        string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                         try
                         {
-                            XmlDocument xmlDocument2 = new XmlDocument();
-                            xmlDocument2.XmlResolver = null;
-                            xmlDocument2.Load(path2);
-                            XmlNode documentElement2 = xmlDocument2.DocumentElement;
-                            AddExtendedField(sExtName, sTblName, sFldName, documentElement2);
+                            XmlDocument xmlDocument = new XmlDocument();
+                            xmlDocument.XmlResolver = null;
+                            xmlDocument.Load(path);
+                            XmlNode documentElement = xmlDocument.DocumentElement;
+                            AddExtendedField(sExtName, sTblName, sFldName, documentElement);
                         }
                         catch
                         {
@@ -740,38 +739,38 @@ namespace DORLERO
             AGPField aGPField = aGPTable.FieldItem(sFldName);
             if (aGPField == null)
                 return null;
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension != null && aGPExtension.PROJ.DB.TableExist(sTblName) && aGPExtension.PROJ.DB.TableItem(sTblName).FieldExist(sFldName))
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension != null && extension.PROJ.DB.TableExist(sTblName) && extension.PROJ.DB.TableItem(sTblName).FieldExist(sFldName))
             {
-                return aGPExtension.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).ExtProperties.GetProperty(aGPExtension.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).Properties, sAttName);
+                return extension.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).ExtProperties.GetProperty(extension.PROJ.DB.TableItem(sTblName).FieldItem(sFldName).Properties, sAttName);
             }
             return null;
         }
 
         private bool AddExtendedTable(string sExtName, string sTblName, XmlNode root)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension == null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension == null)
                 return false;
             AGPTable aGPTable = Project.DB.TableItem(sTblName);
             if (aGPTable == null)
                 return false;
             XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table");
-            string b = common.LoadNodeCondition(xmlNode);
+            string condition = common.LoadNodeCondition(xmlNode);
             Project.DB.SetTableItem(aGPTable.TblName);
-            if (!CheckCond(b, null))
+            if (!CheckCond(condition, null))
                 return false;
-            if (!aGPExtension.PROJ.DB.AddTable(sTblName))
+            if (!extension.PROJ.DB.AddTable(sTblName))
                 return false;
-            AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(aGPTable.TblName);
+            AGPExtTable aGPExtTable = extension.PROJ.DB.TableItem(aGPTable.TblName);
             aGPExtTable.ExtProperties.Load(root, "//Project/Database/Table/Attribute", ref aGPExtTable.Properties, true);
             return true;
         }
 
         private bool AddExtendedChart(string sExtName, string sTblName, string sChartName, XmlNode root)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension == null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension == null)
                 return false;
             AGPTable aGPTable = Project.DB.TableItem(sTblName);
             if (aGPTable == null)
@@ -780,14 +779,14 @@ namespace DORLERO
             if (aGPChart == null)
                 return false;
             XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table/Chart");
-            string b = common.LoadNodeCondition(xmlNode);
+            string condition = common.LoadNodeCondition(xmlNode);
             Project.DB.SetTableItem(aGPTable.TblName);
             aGPTable.SetChartItem(aGPChart.ChartName);
-            if (!CheckCond(b, null))
+            if (!CheckCond(condition, null))
                 return false;
-            if (!aGPExtension.PROJ.DB.AddTable(sTblName))
+            if (!extension.PROJ.DB.AddTable(sTblName))
                 return false;
-            AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(sTblName);
+            AGPExtTable aGPExtTable = extension.PROJ.DB.TableItem(sTblName);
             if (!aGPExtTable.AddChart(sChartName))
                 return false;
             AGPExtChart aGPExtChart = aGPExtTable.ChartItem(sChartName);
@@ -798,8 +797,8 @@ namespace DORLERO
 
         private bool AddExtendedField(string sExtName, string sTblName, string sFldName, XmlNode root)
         {
-            AGPExtension aGPExtension = Project.ExtensionItem(sExtName);
-            if (aGPExtension == null)
+            AGPExtension extension = Project.ExtensionItem(sExtName);
+            if (extension == null)
                 return false;
             AGPTable aGPTable = Project.DB.TableItem(sTblName);
             if (aGPTable == null)
@@ -808,14 +807,14 @@ namespace DORLERO
             if (aGPField == null)
                 return false;
             XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table/Field");
-            string b = common.LoadNodeCondition(xmlNode);
+            string condition = common.LoadNodeCondition(xmlNode);
             Project.DB.SetTableItem(aGPTable.TblName);
             aGPTable.SetFieldItem(aGPField.FldName);
-            if (!CheckCond(b, null))
+            if (!CheckCond(condition, null))
                 return false;
-            if (!aGPExtension.PROJ.DB.AddTable(sTblName))
+            if (!extension.PROJ.DB.AddTable(sTblName))
                 return false;
-            AGPExtTable aGPExtTable = aGPExtension.PROJ.DB.TableItem(sTblName);
+            AGPExtTable aGPExtTable = extension.PROJ.DB.TableItem(sTblName);
             if (!aGPExtTable.AddField(sFldName))
                 return false;
             AGPExtField aGPExtField = aGPExtTable.FieldItem(sFldName);
@@ -893,7 +892,7 @@ namespace DORLERO
             }
             else
             {
-                string text = string.Empty;
+                string projDbName = string.Empty;
                 switch (sDbType.ToUpperInvariant())
                 {
                     case "MYSQL":
@@ -911,7 +910,7 @@ namespace DORLERO
                             Project.ProjErr = "Invalid database path.";
                             return;
                         }
-                        sDbName = text = common.GetFileNameWithoutExtension(sPhyPath);
+                        sDbName = projDbName = common.GetFileNameWithoutExtension(sPhyPath);
                         break;
                     case "SQLITE":
                         if (string.IsNullOrEmpty(sPhyPath))
@@ -919,10 +918,10 @@ namespace DORLERO
                             Project.ProjErr = "Invalid database path.";
                             return;
                         }
-                        sDbName = text = common.GetFileNameWithoutExtension(sPhyPath);
+                        sDbName = projDbName = common.GetFileNameWithoutExtension(sPhyPath);
                         break;
                     case "ODBC":
-                        text = ((!string.IsNullOrEmpty(sDbName)) ? sDbName : "ODBC");
+                        projDbName = ((!string.IsNullOrEmpty(sDbName)) ? sDbName : "ODBC");
                         if (string.IsNullOrEmpty(sConnStr))
                             sConnStr = "dsn=" + sDbName + ";uid=" + sUID + ";pwd=" + sPwd;
                         break;
@@ -932,14 +931,13 @@ namespace DORLERO
                             Project.ProjErr = "Invalid connection string specified.";
                             return;
                         }
-                        text = ((string.IsNullOrEmpty(sDbName)) ? "DB" : sDbName);
+                        projDbName = ((string.IsNullOrEmpty(sDbName)) ? "DB" : sDbName);
                         break;
 
                 }
                 LoadBootstrapSettings();
-                string dBID = "DB";
-                Project.DB.DBID = dBID;
-                Project.DB.DBName = text;
+                Project.DB.DBID = "DB";
+                Project.DB.DBName = projDbName;
                 Project.DB.DBType = sDbType;
                 Project.XMLEncoding = sEncoding;
                 if (Project.DB.LoadDb(sDbName, sDbType, sPath, sPhyPath, bUseServerMapPath, sConnStr, sSchema, sHost, sPort, sUID, sPwd, sSID, sMethod, sUrl, sEncoding, "", "") != 0)
