@@ -665,8 +665,7 @@ namespace DORLERO
             // DoEvents lets the window repaint before the status box appears and the load blocks
             // the UI.
             Application.DoEvents();
-            string ai = "Loading " + sTableName;
-            AGPVars.STATUS.ShowStatus2(lhWnd, ai);
+            AGPVars.STATUS.ShowStatus2(lhWnd, "Loading " + sTableName);
             AGPVars.STATUS.DispStatus("Please wait...");
 			//read table details
 			int nRetLoadDb = Project.DB.LoadDb(Project.DB.DBName, Project.DB.DBType, Project.DB.DBPath, Project.DB.DBPhyPath, Project.DB.DBUseServerMapPath,
@@ -974,10 +973,10 @@ namespace DORLERO
             AGPTable tbl = Project.DB.TableItem(sTableName);
             if (tbl == null) return;
             if (!tbl.TblLoaded) return;
-            AGPChart chart = tbl.ChartItem(sOldChartName);
-            if (chart == null) return;
-            AGPChart chart2 = tbl.ChartItem(sNewChartName);
-            if (chart2 == null) return;
+            AGPChart oldChart = tbl.ChartItem(sOldChartName);
+            if (oldChart == null) return;
+            AGPChart newChart = tbl.ChartItem(sNewChartName);
+            if (newChart == null) return;
 
             //add to any loaded extensions file
             foreach (AGPExtension ext in Project._Extensions)
@@ -1002,8 +1001,8 @@ namespace DORLERO
                             if (AddExtendedChart(ext.Name, sTableName, sNewChartName, nodeprj))
                             {
                                 //copy properties from src chart to target chart
-                                AGPExtChart chart3 = exttbl.ChartItem(sOldChartName);
-                                AGPExtChart chart4 = exttbl.ChartItem(sNewChartName);
+                                AGPExtChart oldExtChart = exttbl.ChartItem(sOldChartName);
+                                AGPExtChart newExtChart = exttbl.ChartItem(sNewChartName);
                                 // Each Chart Attribute node in the XML names one property; its
                                 // value is read from the old extension chart and written to the
                                 // new one, so for attributes "color" and "size" both values are
@@ -1012,8 +1011,8 @@ namespace DORLERO
                                 foreach (XmlNode ND in NODES)
                                 {
                                     string sAtt = common.GetNodeAtt(ND, "name");
-                                    object o = chart3.ExtProperties.GetProperty(chart3.Properties, sAtt);
-                                    chart4.ExtProperties.SetProperty(ref chart4.Properties, sAtt, o);
+                                    object o = oldExtChart.ExtProperties.GetProperty(oldExtChart.Properties, sAtt);
+                                    newExtChart.ExtProperties.SetProperty(ref newExtChart.Properties, sAtt, o);
                                 }
                             }
                         }
@@ -1089,8 +1088,7 @@ namespace DORLERO
                 return;
             }
 
-            string ai = "Loading " + sTableName;
-            AGPVars.STATUS.ShowStatus2(lhWnd, ai);
+            AGPVars.STATUS.ShowStatus2(lhWnd, "Loading " + sTableName);
             AGPVars.STATUS.DispStatus("Please wait...");
             Application.DoEvents();
 
