@@ -931,47 +931,47 @@ namespace DORLERO
         internal static string GetFldTypeName(int iFldType, int iPrecision)
         {
             switch (iFldType) {
-                case 20:
+                case (int)AGPVars.DataTypeEnum.adBigInt:
                     return "BIGINT";
-                case 11:
+                case (int)AGPVars.DataTypeEnum.adBoolean:
                     return "BOOLEAN";
-                case 6:
+                case (int)AGPVars.DataTypeEnum.adCurrency:
                     return "CURRENCY";
-                case 14:
+                case (int)AGPVars.DataTypeEnum.adDecimal:
                     return "DECIMAL";
-                case 5:
+                case (int)AGPVars.DataTypeEnum.adDouble:
                     return "DOUBLE";
-                case 3:
+                case (int)AGPVars.DataTypeEnum.adInteger:
                     return "INTEGER";
-                case 131:
+                case (int)AGPVars.DataTypeEnum.adNumeric:
                     return "NUMERIC";
-                case 4:
+                case (int)AGPVars.DataTypeEnum.adSingle:
                     return "SINGLE";
-                case 2:
+                case (int)AGPVars.DataTypeEnum.adSmallInt:
                     return "SMALLINT";
-                case 16:
+                case (int)AGPVars.DataTypeEnum.adTinyInt:
                     return "TINYINT";
-                case 21:
+                case (int)AGPVars.DataTypeEnum.adUnsignedBigInt:
                     return "UNSIGNEDBIGINT";
-                case 19:
+                case (int)AGPVars.DataTypeEnum.adUnsignedInt:
                     return "UNSIGNEDINT";
-                case 18:
+                case (int)AGPVars.DataTypeEnum.adUnsignedSmallInt:
                     return "UNSIGNEDSMALLINT";
-                case 17:
+                case (int)AGPVars.DataTypeEnum.adUnsignedTinyInt:
                     return "UNSIGNEDTINYINT";
-                case 139:
+                case (int)AGPVars.DataTypeEnum.adVarNumeric:
                     return "VARNUMERIC";
-                case 8:
+                case (int)AGPVars.DataTypeEnum.adBSTR:
                     return "BSTR";
-                case 129:
+                case (int)AGPVars.DataTypeEnum.adChar:
                     return "CHAR";
-                case 7:
+                case (int)AGPVars.DataTypeEnum.adDate:
                     return "DATE";
-                case 133:
+                case (int)AGPVars.DataTypeEnum.adDBDate:
                     return "DATE";
-                case 134:
+                case (int)AGPVars.DataTypeEnum.adDBTime:
                     return "TIME";
-                case 135:
+                case (int)AGPVars.DataTypeEnum.adDBTimeStamp:
                     if (iPrecision == 16)
                         return "SMALLDATETIME";
                     else if (iPrecision == 23)
@@ -980,27 +980,27 @@ namespace DORLERO
                         return "DATETIME2";
                     else
                         return "TIMESTAMP";
-                case 201:
+                case (int)AGPVars.DataTypeEnum.adLongVarChar:
                     return "LONGVARCHAR";
-                case 203:
+                case (int)AGPVars.DataTypeEnum.adLongVarWChar:
                     return "LONGVARWCHAR";
-                case 200:
+                case (int)AGPVars.DataTypeEnum.adVarChar:
                     return "VARCHAR";
-                case 202:
+                case (int)AGPVars.DataTypeEnum.adVarWChar:
                     return "VARWCHAR";
-                case 130:
+                case (int)AGPVars.DataTypeEnum.adWChar:
                     return "WCHAR";
-                case 72:
+                case (int)AGPVars.DataTypeEnum.adGUID:
                     return "GUID";
-                case 205:
+                case (int)AGPVars.DataTypeEnum.adLongVarBinary:
                     return "LONGVARBINARY";
-                case 204:
+                case (int)AGPVars.DataTypeEnum.adVarBinary:
                     return "VARBINARY";
                 case 141:
                     return "XML";
-                case 145:
+                case (int)AGPVars.DataTypeEnum.adDBTime2:
                     return "TIME";
-                case 146:
+                case (int)AGPVars.DataTypeEnum.adDBTimeStampOffset:
                     return "DATETIMEOFFSET";
              }
              return string.Empty;
