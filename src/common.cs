@@ -299,12 +299,12 @@ namespace DORLERO
                 if (ret.IndexOf("  ") >= 0) ret = ret.Replace("  ", " ");
             }
             while (!(ret.IndexOf("  ") < 0));
-            string[] arYY = ret.Split(' ');
-            for (int i = 0; i <= arYY.GetUpperBound(0); i++)
+            string[] arWords = ret.Split(' ');
+            for (int i = 0; i <= arWords.GetUpperBound(0); i++)
             {
-                arYY[i] = GetWords(arYY[i]);
+                arWords[i] = GetWords(arWords[i]);
             }
-            return string.Join(" ", arYY);
+            return string.Join(" ", arWords);
         }
 
         private static string GetWords(string str)
@@ -335,8 +335,7 @@ namespace DORLERO
 
         internal static string ProperPathName(string str)
         {
-            string sPath = str.Replace("/", "").Replace(" ", "");
-            return sPath;
+            return str.Replace("/", "").Replace(" ", "");
         }
 
         internal static void ForceFolder(string sFolderName)
@@ -344,7 +343,7 @@ namespace DORLERO
             if (Directory.Exists(sFolderName)) return;
             try
             {
-                DirectoryInfo di = Directory.CreateDirectory(sFolderName);
+                Directory.CreateDirectory(sFolderName);
             }
             catch (Exception ex)
             {
@@ -697,19 +696,18 @@ namespace DORLERO
 
         internal static string NoQuote(string str)
         {
-            string ret = String.Empty;
             string s = str.Trim();
-            bool f = false;
-            while (!f)
+            bool bDone = false;
+            while (!bDone)
             {
-                f = true;
+                bDone = true;
                 if (s.Length > 1)
                 {
                     if ((s.StartsWith("\"") && s.EndsWith("\"")) ||
                         (s.StartsWith("'") && s.EndsWith("'")))
                     {
                         s = s.Substring(1, s.Length - 2).Trim();
-                        f = false;
+                        bDone = false;
                     }
                 }
             }
@@ -742,22 +740,19 @@ namespace DORLERO
         // Gets path
         internal static string GetFilePath(string sPath)
         {   
-            string path = Path.GetDirectoryName(sPath);
-            return path;
+            return Path.GetDirectoryName(sPath);
         }
 
         // Gets file name
         internal static string GetFileName(string sPath)
         {   
-            string filename = Path.GetFileName(sPath);
-            return filename;
+            return Path.GetFileName(sPath);
         }
 
         // Gets file name without file extension
         internal static string GetFileNameWithoutExtension(string sPath)
         {
-            string filename = Path.GetFileNameWithoutExtension(sPath);
-            return filename;
+            return Path.GetFileNameWithoutExtension(sPath);
         }
 
         // Gets file extension
@@ -783,10 +778,10 @@ namespace DORLERO
             {
                 while (!File.Exists(templatePath + @"\control.xml"))
                 {
-                    string[] arXX = Directory.GetDirectories(templatePath);
-                    if (arXX.Length == 1)
+                    string[] arSubFolders = Directory.GetDirectories(templatePath);
+                    if (arSubFolders.Length == 1)
                     {
-                        templatePath = arXX[0];
+                        templatePath = arSubFolders[0];
                     }
                     else
                     {
@@ -1009,17 +1004,16 @@ namespace DORLERO
         // Convert Report Security Default data for backward compatibility
         internal static string ReportSecDefault(string s)
         {
-            string[] a1 = null;
-            string[] a2 = (s ?? "").Split(';');
-            for (int i = 0; i <= a2.GetUpperBound(0); i++) {
-                a1 = (a2[i] ?? "").Split(',');
-                if (a1.GetUpperBound(0) >= 2) {
-                    a1[2] = (Convert.ToInt32(double.Parse(a1[2])) & 8).ToString();
+            string[] arValues = null;
+            string[] arEntries = (s ?? "").Split(';');
+            for (int i = 0; i <= arEntries.GetUpperBound(0); i++) {
+                arValues = (arEntries[i] ?? "").Split(',');
+                if (arValues.GetUpperBound(0) >= 2) {
+                    arValues[2] = (Convert.ToInt32(double.Parse(arValues[2])) & 8).ToString();
                 }
-                a2[i] = string.Join(",", a1);
+                arEntries[i] = string.Join(",", arValues);
             }
-            s = String.Join(";", a2);
-            return s;
+            return String.Join(";", arEntries);
         }
 
     } // End common class
