@@ -182,13 +182,11 @@ namespace DORLERO
         }
         private void SetTableItem(string Index) //By Name
         {
-            AGPTable Dummy = TableItem(Index);
-            Dummy = null;
+            TableItem(Index);
         }
         private void SetTableItem(int Index) //By Sequence
         {
-            AGPTable Dummy = TableItem(Index);
-            Dummy = null;
+            TableItem(Index);
         }
         public AGPTable TableSeq(int Index) //By Sequence
         {
@@ -207,8 +205,7 @@ namespace DORLERO
         }
         public void SetTableSeq(int Index) //By Sequence
         {
-            AGPTable Dummy = TableSeq(Index);
-            Dummy = null;
+            TableSeq(Index);
         }
         public bool AddTable(string Name) //ew130417 to avoid adding duplicate table name of different case & report false if table is not added
         {
@@ -408,11 +405,9 @@ namespace DORLERO
             }
 
             bool bDynamic = AGPVars.PROJ.DynamicLoadDB && bLoadDB && !bTableLinked;
-            int j = 0;
             if (bDynamic)
             {
-                string sCaption = "Loading database schema";
-                AGPVars.STATUS.ShowStatus2(j, sCaption);
+                AGPVars.STATUS.ShowStatus2(0, "Loading database schema");
                 AGPVars.STATUS.DispStatus("Please wait...");
             }
 
@@ -538,8 +533,7 @@ namespace DORLERO
                             }
                             else
                             {
-                                object ewDB = ewDBTables.Item(i);
-                                t = (ewsqlx2.ewSQLTable)ewDB;
+                                t = (ewsqlx2.ewSQLTable)ewDBTables.Item(i);
                                 sTblName = t.Name;
                                 sTblType = t.TableType;
                             }
@@ -579,21 +573,18 @@ namespace DORLERO
                                                     bool bCachedDBExist = ! AGPVars.PROJ.DB.TableExist(sTblName);
                                                     if (! bCachedDBExist)
                                                     {
-                                                        AGPTable t1 = AGPVars.PROJ.DB.TableItem(sTblName);
-                                                        bCachedDBExist = t1.TblLoaded;
+                                                        bCachedDBExist = AGPVars.PROJ.DB.TableItem(sTblName).TblLoaded;
                                                     }
                                                     if (bCachedDBExist)
                                                     {
-                                                        object ewDBTable1 = AGPVars.EWSQL.GetTable(sTblName);
-                                                        ewsqlx2.ewSQLTables ewDBTables1 = (ewsqlx2.ewSQLTables)ewDBTable1;
-                                                        if (ewDBTables1.Count >= 1)
+                                                        ewsqlx2.ewSQLTables ewSchemaTables = (ewsqlx2.ewSQLTables)AGPVars.EWSQL.GetTable(sTblName);
+                                                        if (ewSchemaTables.Count >= 1)
                                                         {
-                                                            object ewDBTableItem = ewDBTables1.Item(0);
-                                                            ewsqlx2.ewSQLTable ewDBTableItem1 = (ewsqlx2.ewSQLTable)ewDBTableItem;
+                                                            ewsqlx2.ewSQLTable ewSchemaTable = (ewsqlx2.ewSQLTable)ewSchemaTables.Item(0);
 
-                                                            Tbl.TblSchema = ewDBTableItem1.Schema;
+                                                            Tbl.TblSchema = ewSchemaTable.Schema;
                                                             //ew110412 bug Error: table name with min 10 chars, some tables are loaded and some are not loaded.
-                                                            Tbl.Load_ewDB(ewDBTableItem1); //ew210115 the table does not exist or ProjErr.MsgError = "This object is READ ONLY!
+                                                            Tbl.Load_ewDB(ewSchemaTable); //ew210115 the table does not exist or ProjErr.MsgError = "This object is READ ONLY!
                                                         }
 
                                                     } //bCachedDBExist
@@ -673,27 +664,25 @@ namespace DORLERO
                     {
                         if (sDbName.ToLowerInvariant() == subKeyName.ToLowerInvariant())
                         {
-                            string sTmp1 = sROOT_ODBC + "\\" + subKeyName;
-                            RegistryKey rk1 = rkHKLM.OpenSubKey(sTmp1);
-                            if (rk1 != null)
+                            RegistryKey rkDsn = rkHKLM.OpenSubKey(sROOT_ODBC + "\\" + subKeyName);
+                            if (rkDsn != null)
                             {
-                                string sRealDriver = Convert.ToString(rk1.GetValue("Driver"));
-                                rk1.Close();
+                                string sRealDriver = Convert.ToString(rkDsn.GetValue("Driver"));
+                                rkDsn.Close();
                                 string sRealFile = common.GetFileName(sRealDriver);
                                 if (! string.IsNullOrEmpty(sRealFile))
                                 {
-                                    foreach (string subKeyName2 in rkHKLM_ODBCINST.GetSubKeyNames())
+                                    foreach (string sDriverName in rkHKLM_ODBCINST.GetSubKeyNames())
                                     {
-                                        string sTmp2 = sROOT_ODBCINST + "\\" + subKeyName2;
-                                        RegistryKey rk2 = rkHKLM.OpenSubKey(sTmp2);
-                                        if (rk2 != null)
+                                        RegistryKey rkDriver = rkHKLM.OpenSubKey(sROOT_ODBCINST + "\\" + sDriverName);
+                                        if (rkDriver != null)
                                         {
-                                            string sDriver2 = Convert.ToString(rk2.GetValue("Driver"));
-                                            rk2.Close();
-                                            string sFile2 = common.GetFileName(sDriver2);
-                                            if (sFile2.ToLowerInvariant() == sRealFile.ToLowerInvariant())
+                                            string sDriver = Convert.ToString(rkDriver.GetValue("Driver"));
+                                            rkDriver.Close();
+                                            string sFile = common.GetFileName(sDriver);
+                                            if (sFile.ToLowerInvariant() == sRealFile.ToLowerInvariant())
                                             {
-                                                sDbDBMSName = subKeyName2; // Result: MS Access Database
+                                                sDbDBMSName = sDriverName; // Result: MS Access Database
                                                 break;
                                             }
                                         }
@@ -783,21 +772,16 @@ namespace DORLERO
         private int ewCheckDuplicate(object Tbl)
         {
             ewsqlx2.ewSQLTable ewDBTable = (ewsqlx2.ewSQLTable)Tbl;
-            object ewDBFields = ewDBTable.Fields;
-            ewsqlx2.ewSQLFields ewDBFields1 = (ewsqlx2.ewSQLFields)ewDBFields;
-            for (int loopctr = 0; loopctr < ewDBFields1.Count; loopctr++)
+            ewsqlx2.ewSQLFields ewDBFields = (ewsqlx2.ewSQLFields)ewDBTable.Fields;
+            for (int i = 0; i < ewDBFields.Count; i++)
             {
-                object ewDBField = ewDBFields1.Item(loopctr);
-                ewsqlx2.ewSQLField ewDBField1 = (ewsqlx2.ewSQLField)ewDBField;
-                string sDBName = ewDBField1.Name;
-                for (int loopctr1 = loopctr + 1; loopctr1 < ewDBFields1.Count; loopctr1++)
+                string sFldName = ((ewsqlx2.ewSQLField)ewDBFields.Item(i)).Name;
+                for (int j = i + 1; j < ewDBFields.Count; j++)
                 {
-                    object ewDBField2 = ewDBFields1.Item(loopctr1);
-                    ewsqlx2.ewSQLField ewDBField21 = (ewsqlx2.ewSQLField)ewDBField2;
-                    string sDBName2 = ewDBField21.Name;
-                    if (sDBName == sDBName2)
+                    string sOtherFldName = ((ewsqlx2.ewSQLField)ewDBFields.Item(j)).Name;
+                    if (sFldName == sOtherFldName)
                     {
-                        AGPVars.PROJ.ProjErr = "Columns with same field name: " + sDBName + ". " + "Please create Alias for the fields.";
+                        AGPVars.PROJ.ProjErr = "Columns with same field name: " + sFldName + ". " + "Please create Alias for the fields.";
                         return (int)AGPVars.NewProjErr.GetViw;
                     }
                 }
@@ -840,7 +824,7 @@ namespace DORLERO
                     object oValue = rkCU_SD.GetValue(sName);
                     RegistryValueKind tValueKind = rkCU_SD.GetValueKind(sName);
                     PropertyInfo propType = GetType().GetProperty(sName);
-                    if(propType != (PropertyInfo)null) //ew200429
+                    if(propType != null) //ew200429
                     try
                     {
                         if (propType.PropertyType == typeof(bool))
