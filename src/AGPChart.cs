@@ -1037,10 +1037,10 @@ namespace DORLERO
             {
                 int _i = _t.TrendSeq;
 
-                foreach (AGPTrendline _G in _Trendlines)
+                foreach (AGPTrendline trend in _Trendlines)
                 {
-                    if (_G.TrendSeq >= _i)
-                        _G.TrendSeq--;
+                    if (trend.TrendSeq >= _i)
+                        trend.TrendSeq--;
                 }
                 return _Trendlines.Remove(_t);
             }
@@ -1058,13 +1058,13 @@ namespace DORLERO
 
             RegistryKey rk = Registry.CurrentUser;
             string subKeyselect = common.reg_Section_Settings + @"\" + "Chart";
-            RegistryKey rk2 = rk.OpenSubKey(subKeyselect);
-            if (rk2 != null)
+            RegistryKey rkChart = rk.OpenSubKey(subKeyselect);
+            if (rkChart != null)
             {
-                foreach (string k in rk2.GetValueNames())
+                foreach (string k in rkChart.GetValueNames())
                 {
-                    Object o = rk2.GetValue(k);
-                    RegistryValueKind kind = rk2.GetValueKind(k);
+                    Object o = rkChart.GetValue(k);
+                    RegistryValueKind kind = rkChart.GetValueKind(k);
                     PropertyInfo _pInfo = this.GetType().GetProperty(k);
                     if (_pInfo != null)
                     {
@@ -1079,13 +1079,13 @@ namespace DORLERO
                             else
                                 _pInfo.SetValue(this, o, null);
                         }
-                        catch (Exception ex3)
+                        catch (Exception ex)
                         {
-                            throw ex3;
+                            throw ex;
                         }
                     }
                 }
-                rk2.Close();
+                rkChart.Close();
             }
         }
     }
