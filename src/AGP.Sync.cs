@@ -81,8 +81,8 @@ namespace DORLERO
                 // SyncDialogue may rename the saved table to the schema name the user mapped it
                 // to. It returns the name under which the table now has to be synced, so
                 // SyncSchema must get that value and not the original TableName.
-                string TableName2 = SyncDialogue(TableName);
-                SyncSchema(TableName2);
+                string MappedTableName = SyncDialogue(TableName);
+                SyncSchema(MappedTableName);
                 Project.DBSchema = null;
             }
             
@@ -120,7 +120,7 @@ namespace DORLERO
             // Keys are the schema names that tables were renamed to; values are their previous
             // saved names. The field pass uses the map so field renames are logged under the table
             // name shown before the rename.
-            Dictionary<string, string> OldToNew = new Dictionary<string, string>();
+            Dictionary<string, string> NewToOld = new Dictionary<string, string>();
             SyncList.Clear();
             
             // ----------------- Synchronize tables and views -------------------
@@ -196,32 +196,32 @@ namespace DORLERO
 
                     // NewMatched[i] is the saved name the user picked for NewTblList[i], or
                     // NewTblList[i] itself when nothing was picked or the dialog was cancelled.
-                    // OldList, despite its name, holds the schema names, so both arrays line up by
-                    // index.
+                    // SchemaNames holds the same schema names as NewTblList, so both arrays line up
+                    // by index.
                     string[] NewMatched = MatchNewNames(strCaption, strTitle, strLeftColCaption, strRightColCaption,  NewTblList, strTblList).ToArray();
-                    string[] OldList = NewTblList.ToArray();
+                    string[] SchemaNames = NewTblList.ToArray();
                                         
                     // Change item and fields
-                    for (int i = 0; i < OldList.Length; i++)
+                    for (int i = 0; i < SchemaNames.Length; i++)
                     {
                         // An equal pair means no mapping was chosen for that schema item, and it
                         // is left for SyncSchema to add.
-                        if (NewMatched[i] != OldList[i])
+                        if (NewMatched[i] != SchemaNames[i])
                         {
                             // The picked saved table is changed to the schema name. The rename is
                             // logged and remembered only if a table by the schema name exists
                             // afterwards.
-                            Project.DB.ChangeTable(NewMatched[i], OldList[i]);
+                            Project.DB.ChangeTable(NewMatched[i], SchemaNames[i]);
                             // Follows the item being synced to its new name. Example:
                             // SyncTable("ORDERS") mapped to ORDERS2 continues as "ORDERS2", so the
                             // field pass below and SyncSchema find it.
                             if (NewMatched[i] == SyncMapTblName)
-                                SyncMapTblName = OldList[i];
+                                SyncMapTblName = SchemaNames[i];
 
-                            if (Project.DB.TableExist(OldList[i]))
+                            if (Project.DB.TableExist(SchemaNames[i]))
                             {
-                                AddSyncItem("C", Project.DB.TableItem(OldList[i]).TblType, NewMatched[i], string.Empty, "Rename " + NewMatched[i] + " to " + OldList[i], OldList[i]);
-                                OldToNew.Add(OldList[i], NewMatched[i]);
+                                AddSyncItem("C", Project.DB.TableItem(SchemaNames[i]).TblType, NewMatched[i], string.Empty, "Rename " + NewMatched[i] + " to " + SchemaNames[i], SchemaNames[i]);
+                                NewToOld.Add(SchemaNames[i], NewMatched[i]);
                             }
                         }
                     }
@@ -280,32 +280,32 @@ namespace DORLERO
                         // picked saved field name, or the schema name itself when nothing was
                         // picked.
                         string[] NewMatched = MatchNewNames(strCaption, strTitle, strLeftColCaption, strRightColCaption, NewFieldList, strFieldList).ToArray();//consol
-                        string[] OldList = NewFieldList.ToArray();//schema fldnames
+                        string[] SchemaNames = NewFieldList.ToArray();//schema fldnames
                         
                         
                         // Change item and fields
-                        for (int j = 0; j < OldList.Length; j++)
+                        for (int j = 0; j < SchemaNames.Length; j++)
                         {
-                            if (NewMatched[j] != OldList[j])
+                            if (NewMatched[j] != SchemaNames[j])
                             {
                                 // The picked saved field is changed to the schema field name, so
                                 // its settings carry over. SyncSchema later flags it as an exact
                                 // match.
-                                Tbl.ChangeField(NewMatched[j], OldList[j]);//consol, schema
+                                Tbl.ChangeField(NewMatched[j], SchemaNames[j]);//consol, schema
 
-                                // Translate old table name to new table name, so that Sync Log will show the new table name
-                                string FltTblName = Tbl.TblName; 
+                                // Translate new table name back to old table name, so that Sync Log will show the old table name
+                                string LogTblName = Tbl.TblName; 
                                 // After a table rename Tbl.TblName is already the schema name, so
                                 // the map turns it back into the former saved name for the log
                                 // entry.
-                                if (OldToNew.ContainsKey(FltTblName))
-                                    FltTblName = OldToNew[FltTblName];
+                                if (NewToOld.ContainsKey(LogTblName))
+                                    LogTblName = NewToOld[LogTblName];
 
                                 // Logged only if the field now exists under the schema name, with
                                 // the current table and field names passed as the new names.
-                                if (Tbl.FieldExist(OldList[j]))
+                                if (Tbl.FieldExist(SchemaNames[j]))
                                 {
-                                    AddSyncItem("C", "Field", FltTblName, NewMatched[j], "Rename " + NewMatched[j] + " to " + OldList[j], Tbl.TblName, OldList[j]);
+                                    AddSyncItem("C", "Field", LogTblName, NewMatched[j], "Rename " + NewMatched[j] + " to " + SchemaNames[j], Tbl.TblName, SchemaNames[j]);
                                 }
                             }
                         }
@@ -371,21 +371,21 @@ namespace DORLERO
                 string strRightColCaption = "Old field";
 
                 string[] NewMatched = MatchNewNames(strCaption, strTitle, strLeftColCaption, strRightColCaption, NewFieldList, strFieldList).ToArray();//consol
-                string[] OldList = NewFieldList.ToArray();//schema fldnames
+                string[] SchemaNames = NewFieldList.ToArray();//schema fldnames
 
 
                 // Change item and fields
-                for (int j = 0; j < OldList.Length; j++)
+                for (int j = 0; j < SchemaNames.Length; j++)
                 {
-                    if (NewMatched[j] != OldList[j])
+                    if (NewMatched[j] != SchemaNames[j])
                     {
-                        Tbl.ChangeField(NewMatched[j], OldList[j]);//consol, schema
+                        Tbl.ChangeField(NewMatched[j], SchemaNames[j]);//consol, schema
 
-                        if (Tbl.FieldExist(OldList[j]))
+                        if (Tbl.FieldExist(SchemaNames[j]))
                         {
                             // Link tables are not renamed here, so the same table name is logged
                             // as both the old and the new table.
-                            AddSyncItem("C", "Field", Tbl.TblName, NewMatched[j], "Rename " + NewMatched[j] + " to " + OldList[j], Tbl.TblName, OldList[j]);
+                            AddSyncItem("C", "Field", Tbl.TblName, NewMatched[j], "Rename " + NewMatched[j] + " to " + SchemaNames[j], Tbl.TblName, SchemaNames[j]);
                         }
                     }
                 }
