@@ -53,9 +53,9 @@ namespace DORLERO
 				}
 				else
 				{
-					AGPTable TblL = Project.LinkDBSchema.TableSeq(1);
+					AGPTable SchemaTbl = Project.LinkDBSchema.TableSeq(1);
 					// Sync table structure
-					SyncLinkTable(ref TBL, TblL);
+					SyncLinkTable(ref TBL, SchemaTbl);
 
 					// Sync reports that reference current table
 					if (AGPVars.SyncType != "ALL") // Will call SyncAllReports separately for All
@@ -74,8 +74,8 @@ namespace DORLERO
 
 		private void SyncAllReports()
 		{
-			string s1 = "Synchronizing Reports";
-			AGPVars.STATUS.ShowStatus2(lhWnd, s1);
+			string titlestr = "Synchronizing Reports";
+			AGPVars.STATUS.ShowStatus2(lhWnd, titlestr);
 			AGPVars.STATUS.DispStatus("Please wait...");
 			foreach (AGPTable TBL in Project.DB._Tables)
 			{
@@ -163,16 +163,16 @@ namespace DORLERO
 					}
 
 					// Remove field
-					List<string> list1 = new List<string>();
+					List<string> strFieldList = new List<string>();
 					foreach (AGPField FLD in TBL._Fields)
 					{
 						if (!FLD.FldSync)
 						{
 							AddSyncItem("D", "Field", TBL.TblName, FLD.FldName, "Delete field", "", "");
-							list1.Add(FLD.FldName);
+							strFieldList.Add(FLD.FldName);
 						}
 					}
-					foreach (string s in list1)
+					foreach (string s in strFieldList)
 						TBL.DeleteField(s);
 
 					TBL.SetFieldSeq(1);
@@ -187,7 +187,7 @@ namespace DORLERO
 		private void SyncMenu()
 		{
 			string s = string.Empty;
-			List<int> applist = new List<int>();
+			List<int> delMenuIds = new List<int>();
 			// Remove non-exist (for Table and Chart)
 			foreach (AGPMenu m in Project._Menus)
 			{
@@ -202,13 +202,13 @@ namespace DORLERO
 
 					// Check table exists
 					if (!Project.DB.TableExist(s))
-						applist.Add(m.MenuId);
+						delMenuIds.Add(m.MenuId);
 					// Check report type
 					else if (m.MenuType == "Chart" && Project.DB.TableExist(s) && Project.DB.TableItem(s).TblReportType == "dashboard")
-						applist.Add(m.MenuId);
+						delMenuIds.Add(m.MenuId);
 				}
 			}
-			foreach (int i in applist)
+			foreach (int i in delMenuIds)
 				Project.DeleteMenu(i);
 
 			// Add (for Table and Chart)
@@ -456,71 +456,71 @@ namespace DORLERO
 			if (Project.DB == null) return;
 
 			// Update base attributes
-			foreach (AGPProject.AGProperty AGPProperty in AGPVars.Properties_Loaded)
-				SetV(AGPProperty.Id, AGPProperty.Value);
+			foreach (AGPProject.AGProperty prop in AGPVars.Properties_Loaded)
+				SetV(prop.Id, prop.Value);
 
 			// Load settings from registry
 			Project.Settings.Load(ref Project.Properties);
 
 			// Update seq for tables, charts, fields, link databases
-			int i1 = 0;
+			int tblSeq = 0;
 			foreach (AGPTable TBL in Project.DB._Tables)
 			{
-				i1 += 1;
-				TBL.TblSeq = i1;
-				int i2 = 0;
+				tblSeq += 1;
+				TBL.TblSeq = tblSeq;
+				int chartSeq = 0;
 				foreach (AGPChart CH in TBL._Charts)
 				{
-					i2 += 1;
-					CH.ChartSeq = i2;
-					int i3 = 0;
+					chartSeq += 1;
+					CH.ChartSeq = chartSeq;
+					int trendSeq = 0;
 					foreach (AGPTrendline TL in CH._Trendlines)
 					{
-						i3 += 1;
-						TL.TrendSeq = i3;
+						trendSeq += 1;
+						TL.TrendSeq = trendSeq;
 					}
 				}
-				int i4 = 0;
+				int fldSeq = 0;
 				foreach (AGPField FLD in TBL._Fields)
 				{
-					i4 += 1;
-					FLD.FldSeq = i4;
+					fldSeq += 1;
+					FLD.FldSeq = fldSeq;
 				}
 
 				if (!TBL.TblLoaded)
 				{
-					if (!Project.DynamicLoadDB || i4 > 0)
+					if (!Project.DynamicLoadDB || fldSeq > 0)
 						TBL.TblLoaded = true;
 				}
 			}
-			int i5 = 0;
+			int ldbSeq = 0;
 			foreach (AGPLinkDatabase LDB in Project.LinkDBs)
 			{
-				i5 += 1;
-				LDB.DBSeq = i5;
+				ldbSeq += 1;
+				LDB.DBSeq = ldbSeq;
 				LDB.DBVar = LDB.DBID;
 			}
 
 			// Load Extension
-			int i6 = 0;
+			int extSeq = 0;
 			foreach (AGPExtension EXT in Project._Extensions)
 			{
-				i6 += 1;
-				EXT.Seq = i6;
+				extSeq += 1;
+				EXT.Seq = extSeq;
 				EXT.Folder = GetExtensionFolder(AGPVars.ProductName, AGPVars.ProductVersion, EXT.XmlFile, false);
 
 				// Load data to project
 				if (!String.IsNullOrEmpty(EXT.XmlFile))
 				{
-					string f0 = GetExtensionFolder(AGPVars.ProductName, AGPVars.ProductVersion, EXT.XmlFile, false);
-					if (!String.IsNullOrEmpty(f0))
+					string sFolder = GetExtensionFolder(AGPVars.ProductName, AGPVars.ProductVersion, EXT.XmlFile, false);
+					if (!String.IsNullOrEmpty(sFolder))
 					{
-						string f = common.ProperFolderName(f0) + EXT.XmlFile;
+						string sFile = common.ProperFolderName(sFolder) + EXT.XmlFile;
 						try
 						{
 							XmlDocument xmlDoc = new XmlDocument();
 							xmlDoc.XmlResolver = null;
-							xmlDoc.Load(f);
+							xmlDoc.Load(sFile);
 							XmlNode xmlNode = xmlDoc.DocumentElement;
 							EXT.PROJ.ExtProperties.Load(xmlNode, "//Project/Attribute", ref EXT.PROJ.Properties, false);
 							EXT.PROJ.DB.ExtProperties.Load(xmlNode, "//Project/Database/Attribute", ref EXT.PROJ.DB.Properties, false);
@@ -539,17 +539,17 @@ namespace DORLERO
 					}
 				}
 			}
-			int i7 = 0;
+			int mdSeq = 0;
 			foreach (AGPMasterDetail MasterDetail in Project.MasterDetails)
 			{
-				i7 += 1;
-				MasterDetail.Seq = i7;
+				mdSeq += 1;
+				MasterDetail.Seq = mdSeq;
 			}
-			int i8 = 0;
+			int scriptSeq = 0;
 			foreach (AGPCustomScript CustomScript in Project.CustomScripts)
 			{
-				i8 += 1;
-				CustomScript.Seq = i8;
+				scriptSeq += 1;
+				CustomScript.Seq = scriptSeq;
 			}
 		}
 
@@ -586,7 +586,7 @@ namespace DORLERO
 			string fn = projFile;
 			try
 			{
-				string projVer1 = string.Empty;
+				string projVer = string.Empty;
 				Project.ProjErr = string.Empty;
 
 				// Show progress form
@@ -602,7 +602,7 @@ namespace DORLERO
 				if (!bRet) return;
 
 				// Get project version
-				projVer1 = Project.Version;
+				projVer = Project.Version;
 
 				// Dirty flag
 				bool bDirty = false;
@@ -618,8 +618,8 @@ namespace DORLERO
 
 					// Convert project file
 					Converter converter = new Converter();
-					string fn1 = converter.ConvertProject(fn, AGPVars.ProductCode, AGPVars.ProductFullVersion);
-					bRet = LoadProject(fn1);
+					string convertedFn = converter.ConvertProject(fn, AGPVars.ProductCode, AGPVars.ProductFullVersion);
+					bRet = LoadProject(convertedFn);
 
 					// Close progress form
 					AGPVars.STATUS.CloseStatus();
@@ -632,15 +632,15 @@ namespace DORLERO
 					else
 					{
 						// Converted file (aspx-*.ewp)
-						fn = fn1;
-						projVer1 = Project.Version;
+						fn = convertedFn;
+						projVer = Project.Version;
 						bDirty = true;
 						converter = null;
 					}
 				}
 
 				// Convert version before load
-				int iCompVer = CheckVersion(projVer1, AGPVars.ProjectFileVersion);
+				int iCompVer = CheckVersion(projVer, AGPVars.ProjectFileVersion);
 				if (iCompVer < -1)
 				{
 					// Show progress form
@@ -650,8 +650,8 @@ namespace DORLERO
 
 					// Convert project file
 					Converter converter = new Converter();
-					string fn1 = converter.ConvertProject(fn, AGPVars.ProductCode, AGPVars.ProductFullVersion);
-					bRet = LoadProject(fn1);
+					string convertedFn = converter.ConvertProject(fn, AGPVars.ProductCode, AGPVars.ProductFullVersion);
+					bRet = LoadProject(convertedFn);
 
 					// Close progress form
 					AGPVars.STATUS.CloseStatus();
@@ -661,7 +661,7 @@ namespace DORLERO
 					}
 					else // Convert successfully, load converted file (aspx-*.ewp)
 					{
-						fn = fn1;
+						fn = convertedFn;
 						bDirty = true;
 					}
 
@@ -669,7 +669,7 @@ namespace DORLERO
 				}
 				else if (iCompVer == 2)
 				{
-					Project.ProjErr = "Project file version (" + projVer1 + ") newer than software (" + AGPVars.ProductFullVersion + "). Please check.";
+					Project.ProjErr = "Project file version (" + projVer + ") newer than software (" + AGPVars.ProductFullVersion + "). Please check.";
 					return;
 				}
 
@@ -680,19 +680,19 @@ namespace DORLERO
 				}
 
 				// Convert theme 
-				string s1 = Convert.ToString(GetV("ThemeBrandPrimary"));
-				if (!string.IsNullOrEmpty(s1))
+				string sBrandPrimary = Convert.ToString(GetV("ThemeBrandPrimary"));
+				if (!string.IsNullOrEmpty(sBrandPrimary))
 				{
-					if (s1.StartsWith("#") && s1.Length == 7)
+					if (sBrandPrimary.StartsWith("#") && sBrandPrimary.Length == 7)
 					{
-						SetV("ThemeBrandPrimary", "darken(" + s1.ToLowerInvariant() + ", 6.5%)");
+						SetV("ThemeBrandPrimary", "darken(" + sBrandPrimary.ToLowerInvariant() + ", 6.5%)");
 					}
 				}
-				AGPProject.AGProperty p1;
-				p1 = Project.PropertyItem("ThemeTableHeaderBackColorFrom");
-				if (p1 != null) Project.Properties.Remove(p1);
-				p1 = Project.PropertyItem("ThemeTableHeaderBackColorTo");
-				if (p1 != null) Project.Properties.Remove(p1);
+				AGPProject.AGProperty prop;
+				prop = Project.PropertyItem("ThemeTableHeaderBackColorFrom");
+				if (prop != null) Project.Properties.Remove(prop);
+				prop = Project.PropertyItem("ThemeTableHeaderBackColorTo");
+				if (prop != null) Project.Properties.Remove(prop);
 				string s = Convert.ToString(GetV("ThemeFormGroupMarginBottom"));
 				if (string.IsNullOrEmpty(s))
 				{
