@@ -414,8 +414,7 @@ namespace DORLERO
                 f.AddOption(oldNameList.ElementAt(i)); 
 
             // The result list is built only when Execute returns true.
-            bool ok = f.Execute();
-            if (ok)
+            if (f.Execute())
             {
                 var newstr = new List<string>();
                 for (int i = 0; i < newNameList.Count; i++)
@@ -784,7 +783,7 @@ namespace DORLERO
             if (bInit)
             {                
                 DestFld.FldDefault = SrcFld.FldDefault;
-                DestFld.FldTagValues = SrcFld.FldTagValues; ;
+                DestFld.FldTagValues = SrcFld.FldTagValues;
                 DestFld.FldCaption = SrcFld.FldCaption;
                 DestFld.LoadFldDefault();
             }
