@@ -247,7 +247,6 @@ namespace DORLERO
 		/// <param name="jsonFile">File name</param>
 		public void SaveToJsonFile(string jsonFile)
 		{
-			XmlSerializer serializerProject = new XmlSerializer(typeof(AGPProject));
 			try
 			{
 				string s = common.LoadRegValue("HKCU", common.reg_Section_Settings_General, "FormatJson");
@@ -829,7 +828,7 @@ namespace DORLERO
 		{
 			foreach (AGPField FLD in Tbl._Fields)
 			{
-				if (FLD.FldType == 141 || FLD.FldType == 145 || FLD.FldType == 146)
+				if (FLD.FldType == 141 || FLD.FldType == (int)AGPVars.DataTypeEnum.adDBTime2 || FLD.FldType == (int)AGPVars.DataTypeEnum.adDBTimeStampOffset)
 					return true;
 			}
 			return false;
@@ -910,7 +909,6 @@ namespace DORLERO
 		{
 			if (String.IsNullOrEmpty(VBCode)) return String.Empty;
 			string s1 = string.Empty;
-			string s2 = string.Empty;
 			string s3 = string.Empty;
 			if (Language == "VB") // Visual Basic
 			{
