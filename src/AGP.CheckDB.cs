@@ -565,8 +565,8 @@ namespace DORLERO
                 return 0;
             }
 
-            bool bSkipDispStatus = string.IsNullOrEmpty(TableName);
-            if (bSkipDispStatus)
+            bool bDispStatus = string.IsNullOrEmpty(TableName);
+            if (bDispStatus)
             {
                 string Msg = "Checking Database";
                 AGPVars.STATUS.ShowStatus2(lhWnd, Msg);
@@ -587,8 +587,8 @@ namespace DORLERO
                 ReComFldCntTmp = 0;
                 DropFldCntTmp = 0;
                 IgnoreFldCntTmp = 0;
-                var b = Project.DB.TableExist(STbl.TblName);
-                if (b)
+                var hasTbl = Project.DB.TableExist(STbl.TblName);
+                if (hasTbl)
                 {
                     var Tbl = Project.DB.TableItem(STbl.TblName);
                     // Only non-custom project fields count toward the field total, since custom
@@ -611,7 +611,7 @@ namespace DORLERO
                                 if (common.SortKey(Tbl.TblKey) != common.SortKey(STbl.TblKey))
                                     ResyncTblCnt += 1;
                             }
-                            var b2 = false;
+                            var bFldChanged = false;
                             foreach (var SFld in STbl._Fields)
                             {
                                 var hasFld = Tbl.FieldExist(SFld.FldName);
@@ -624,12 +624,12 @@ namespace DORLERO
                                     if (Fld.FldIsCustom)
                                     {
                                         AddFldCntTmp += 1;
-                                        b2 = true;
+                                        bFldChanged = true;
                                     }
                                     else if (!ChkSchemaField(SFld, Fld))
                                     {
                                         ReComFldCntTmp += 1;
-                                        b2 = true;
+                                        bFldChanged = true;
                                     }
                                     else
                                     {
@@ -639,13 +639,13 @@ namespace DORLERO
                                 else
                                 {
                                     AddFldCntTmp += 1;
-                                    b2 = true;
+                                    bFldChanged = true;
                                 }
                             }
                             // A table counts as needing recompute when its non-custom field count
                             // differs or any field was added or changed. For example, 5 project
                             // fields against 4 matching schema columns gives one recompute table.
-                            if (STbl.FieldCount != TblFldCnt || b2)
+                            if (STbl.FieldCount != TblFldCnt || bFldChanged)
                                 ReComTblCnt += 1;
                             // Dropped fields are the non-custom project fields left unmatched. For
                             // example, 5 project fields with 3 unchanged and 1 changed match give
@@ -654,7 +654,7 @@ namespace DORLERO
                         }
                     }
                 }
-                if (!b)
+                if (!hasTbl)
                 {
                     AddFldCntTmp = STbl.FieldCount;
                     AddTblCnt += 1;
@@ -672,24 +672,24 @@ namespace DORLERO
                 if (!string.IsNullOrEmpty(TableName) && Tbl.TblName != TableName)
                     continue;
                 if (Tbl.TblType != "TABLE" && Tbl.TblType != "VIEW") continue;
-                var b = Project.DBSchema._Tables.Find(t => t.TblName == Tbl.TblName && t.TblType == Tbl.TblType) != null;
-                if (!b)
+                var inSchema = Project.DBSchema._Tables.Find(t => t.TblName == Tbl.TblName && t.TblType == Tbl.TblType) != null;
+                if (!inSchema)
                 {
                     DropFldCnt += Tbl.FieldCount;
                     DropTblCnt += 1;
                 }
             }
 
-            if (bSkipDispStatus)
+            if (bDispStatus)
                 AGPVars.STATUS.CloseStatus();
 
-            var err2 = AddTblCnt + ReComTblCnt + DropTblCnt + ResyncTblCnt + AddFldCnt + ReComFldCnt + DropFldCnt;
+            var TotalCnt = AddTblCnt + ReComTblCnt + DropTblCnt + ResyncTblCnt + AddFldCnt + ReComFldCnt + DropFldCnt;
             // DBSchema is cleared only when nothing differs; otherwise it is left loaded for a
             // following SynchronizeDB.
-            if (err2 == 0)
+            if (TotalCnt == 0)
                 Project.DBSchema = null;
 
-            return err2;
+            return TotalCnt;
         }
 
         /// <summary>
@@ -973,14 +973,14 @@ namespace DORLERO
             // Compare table.
             foreach (var pair in LinkTables)
             {
-                var LinkTableName = pair.Value;
-                if (!Project.DB.TableExist(LinkTableName) || !Project.LinkDBSchema.TableExist(LinkTableName))
+                var ProjTableName = pair.Value;
+                if (!Project.DB.TableExist(ProjTableName) || !Project.LinkDBSchema.TableExist(ProjTableName))
                 {
                     err += 1;
                     continue;
                 }
-                var Tbl = Project.DB.TableItem(LinkTableName);
-                var TblSchema = Project.LinkDBSchema.TableItem(LinkTableName);
+                var Tbl = Project.DB.TableItem(ProjTableName);
+                var TblSchema = Project.LinkDBSchema.TableItem(ProjTableName);
                 err += ChkLinkTable(Tbl, TblSchema);
                 Tbl.TblCustomError = string.Empty;
             }
