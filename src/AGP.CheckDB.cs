@@ -700,8 +700,7 @@ namespace DORLERO
         /// </summary>
         private Boolean ChkSchemaField(AGPField FldSchema, AGPField Fld, bool bCustomView = false, String sFldTagValues = "")
         {
-            var bChk = true;
-            bChk = FldSchema.FldType == Fld.FldType &&
+            return FldSchema.FldType == Fld.FldType &&
                     FldSchema.FldSize == Fld.FldSize &&
                     FldSchema.FldUniqueIdx == Fld.FldUniqueIdx &&
                     FldSchema.FldZeroLen == Fld.FldZeroLen &&
@@ -709,7 +708,6 @@ namespace DORLERO
                     FldSchema.FldAttribute == Fld.FldAttribute &&
                     FldSchema.FldReq == Fld.FldReq &&
                     (!bCustomView || string.IsNullOrEmpty(sFldTagValues) || CompareTagValues(sFldTagValues, Fld.FldTagValues));
-            return bChk;
         }
 
         /// <summary>
@@ -718,15 +716,13 @@ namespace DORLERO
         /// </summary>
         private bool ChkField(AGPField FldSchema, AGPField Fld)
         {
-            bool bChk = true;
-            bChk = FldSchema.FldType == Fld.FldType &&
+            return FldSchema.FldType == Fld.FldType &&
                     FldSchema.FldSize == Fld.FldSize &&
                     FldSchema.FldUniqueIdx == Fld.FldUniqueIdx &&
                     FldSchema.FldZeroLen == Fld.FldZeroLen &&
                     FldSchema.FldAutoIncrement == Fld.FldAutoIncrement &&
                     FldSchema.FldAttribute == Fld.FldAttribute &&
                     FldSchema.FldReq == Fld.FldReq;
-            return bChk;
         }
 
         /// <summary>
