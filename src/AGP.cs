@@ -575,10 +575,10 @@ namespace DORLERO
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = extDb.TableItem(sTblName);
-                if (aGPExtTable != null)
+                AGPExtTable extTable = extDb.TableItem(sTblName);
+                if (extTable != null)
                 {
-                    aGPExtTable.ExtProperties.SetProperty(ref aGPExtTable.Properties, sAttName, val);
+                    extTable.ExtProperties.SetProperty(ref extTable.Properties, sAttName, val);
                     return true;
                 }
             }
@@ -587,8 +587,8 @@ namespace DORLERO
 
         public object GetExtTblAtt(string sExtName, string sTblName, string sAttName)
         {
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return null;
             AGPExtension extension = Project.ExtensionItem(sExtName);
             if (extension != null && extension.PROJ.DB.TableExist(sTblName))
@@ -600,11 +600,11 @@ namespace DORLERO
 
         public bool SetExtChartAtt(string sExtName, string sTblName, string sChartName, string sAttName, object val)
         {
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return false;
-            AGPChart aGPChart = aGPTable.ChartItem(sChartName);
-            if (aGPChart == null)
+            AGPChart chart = table.ChartItem(sChartName);
+            if (chart == null)
             {
                 return false;
             }
@@ -627,10 +627,10 @@ namespace DORLERO
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = extDb.TableItem(sTblName);
-                if (aGPExtTable != null)
+                AGPExtTable extTable = extDb.TableItem(sTblName);
+                if (extTable != null)
                 {
-                    if (!aGPExtTable.ChartExist(sChartName))
+                    if (!extTable.ChartExist(sChartName))
                     {
                         string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                         try
@@ -645,10 +645,10 @@ namespace DORLERO
                         {
                         }
                     }
-                    AGPExtChart aGPExtChart = aGPExtTable.ChartItem(sChartName);
-                    if (aGPExtChart != null)
+                    AGPExtChart extChart = extTable.ChartItem(sChartName);
+                    if (extChart != null)
                     {
-                        aGPExtChart.ExtProperties.SetProperty(ref aGPExtChart.Properties, sAttName, val);
+                        extChart.ExtProperties.SetProperty(ref extChart.Properties, sAttName, val);
                         return true;
                     }
                 }
@@ -658,28 +658,28 @@ namespace DORLERO
 
         public object GetExtChartAtt(string sExtName, string sTblName, string sChartName, string sAttName)
         {
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return null;
-            AGPChart aGPChart = aGPTable.ChartItem(sChartName);
-            if (aGPChart == null)
+            AGPChart chart = table.ChartItem(sChartName);
+            if (chart == null)
                 return null;
             AGPExtension extension = Project.ExtensionItem(sExtName);
             if (extension != null && extension.PROJ.DB.TableExist(sTblName) && extension.PROJ.DB.TableItem(sTblName).ChartExist(sChartName))
             {
-                AGPExtChart aGPExtChart = extension.PROJ.DB.TableItem(sTblName).ChartItem(sChartName);
-                return aGPExtChart.ExtProperties.GetProperty(aGPExtChart.Properties, sAttName);
+                AGPExtChart extChart = extension.PROJ.DB.TableItem(sTblName).ChartItem(sChartName);
+                return extChart.ExtProperties.GetProperty(extChart.Properties, sAttName);
             }
             return null;
         }
 
         public bool SetExtFldAtt(string sExtName, string sTblName, string sFldName, string sAttName, object val)
         {
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return false;
-            AGPField aGPField = aGPTable.FieldItem(sFldName);
-            if (aGPField == null)
+            AGPField field = table.FieldItem(sFldName);
+            if (field == null)
             {
                 return false;
             }
@@ -702,10 +702,10 @@ namespace DORLERO
                     {
                     }
                 }
-                AGPExtTable aGPExtTable = extDb.TableItem(sTblName);
-                if (aGPExtTable != null)
+                AGPExtTable extTable = extDb.TableItem(sTblName);
+                if (extTable != null)
                 {
-                    if (!aGPExtTable.FieldExist(sFldName))
+                    if (!extTable.FieldExist(sFldName))
                     {
                         string path = common.ProperFolderName(extension.Folder) + extension.XmlFile;
                         try
@@ -720,10 +720,10 @@ namespace DORLERO
                         {
                         }
                     }
-                    AGPExtField aGPExtField = aGPExtTable.FieldItem(sFldName);
-                    if (aGPExtField != null)
+                    AGPExtField extField = extTable.FieldItem(sFldName);
+                    if (extField != null)
                     {
-                        aGPExtField.ExtProperties.SetProperty(ref aGPExtField.Properties, sAttName, val);
+                        extField.ExtProperties.SetProperty(ref extField.Properties, sAttName, val);
                         return true;
                     }
                 }
@@ -733,11 +733,11 @@ namespace DORLERO
 
         public object GetExtFldAtt(string sExtName, string sTblName, string sFldName, string sAttName)
         {
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return null;
-            AGPField aGPField = aGPTable.FieldItem(sFldName);
-            if (aGPField == null)
+            AGPField field = table.FieldItem(sFldName);
+            if (field == null)
                 return null;
             AGPExtension extension = Project.ExtensionItem(sExtName);
             if (extension != null && extension.PROJ.DB.TableExist(sTblName) && extension.PROJ.DB.TableItem(sTblName).FieldExist(sFldName))
@@ -752,18 +752,18 @@ namespace DORLERO
             AGPExtension extension = Project.ExtensionItem(sExtName);
             if (extension == null)
                 return false;
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return false;
             XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table");
             string condition = common.LoadNodeCondition(xmlNode);
-            Project.DB.SetTableItem(aGPTable.TblName);
+            Project.DB.SetTableItem(table.TblName);
             if (!CheckCond(condition, null))
                 return false;
             if (!extension.PROJ.DB.AddTable(sTblName))
                 return false;
-            AGPExtTable aGPExtTable = extension.PROJ.DB.TableItem(aGPTable.TblName);
-            aGPExtTable.ExtProperties.Load(root, "//Project/Database/Table/Attribute", ref aGPExtTable.Properties, true);
+            AGPExtTable extTable = extension.PROJ.DB.TableItem(table.TblName);
+            extTable.ExtProperties.Load(root, "//Project/Database/Table/Attribute", ref extTable.Properties, true);
             return true;
         }
 
@@ -772,25 +772,25 @@ namespace DORLERO
             AGPExtension extension = Project.ExtensionItem(sExtName);
             if (extension == null)
                 return false;
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return false;
-            AGPChart aGPChart = aGPTable.ChartItem(sChartName);
-            if (aGPChart == null)
+            AGPChart chart = table.ChartItem(sChartName);
+            if (chart == null)
                 return false;
             XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table/Chart");
             string condition = common.LoadNodeCondition(xmlNode);
-            Project.DB.SetTableItem(aGPTable.TblName);
-            aGPTable.SetChartItem(aGPChart.ChartName);
+            Project.DB.SetTableItem(table.TblName);
+            table.SetChartItem(chart.ChartName);
             if (!CheckCond(condition, null))
                 return false;
             if (!extension.PROJ.DB.AddTable(sTblName))
                 return false;
-            AGPExtTable aGPExtTable = extension.PROJ.DB.TableItem(sTblName);
-            if (!aGPExtTable.AddChart(sChartName))
+            AGPExtTable extTable = extension.PROJ.DB.TableItem(sTblName);
+            if (!extTable.AddChart(sChartName))
                 return false;
-            AGPExtChart aGPExtChart = aGPExtTable.ChartItem(sChartName);
-            aGPExtChart.ExtProperties.Load(root, "//Project/Database/Table/Chart/Attribute", ref aGPExtChart.Properties, true);
+            AGPExtChart extChart = extTable.ChartItem(sChartName);
+            extChart.ExtProperties.Load(root, "//Project/Database/Table/Chart/Attribute", ref extChart.Properties, true);
             return true;
 
         }
@@ -800,25 +800,25 @@ namespace DORLERO
             AGPExtension extension = Project.ExtensionItem(sExtName);
             if (extension == null)
                 return false;
-            AGPTable aGPTable = Project.DB.TableItem(sTblName);
-            if (aGPTable == null)
+            AGPTable table = Project.DB.TableItem(sTblName);
+            if (table == null)
                 return false;
-            AGPField aGPField = aGPTable.FieldItem(sFldName);
-            if (aGPField == null)
+            AGPField field = table.FieldItem(sFldName);
+            if (field == null)
                 return false;
             XmlNode xmlNode = root.SelectSingleNode("//Project/Database/Table/Field");
             string condition = common.LoadNodeCondition(xmlNode);
-            Project.DB.SetTableItem(aGPTable.TblName);
-            aGPTable.SetFieldItem(aGPField.FldName);
+            Project.DB.SetTableItem(table.TblName);
+            table.SetFieldItem(field.FldName);
             if (!CheckCond(condition, null))
                 return false;
             if (!extension.PROJ.DB.AddTable(sTblName))
                 return false;
-            AGPExtTable aGPExtTable = extension.PROJ.DB.TableItem(sTblName);
-            if (!aGPExtTable.AddField(sFldName))
+            AGPExtTable extTable = extension.PROJ.DB.TableItem(sTblName);
+            if (!extTable.AddField(sFldName))
                 return false;
-            AGPExtField aGPExtField = aGPExtTable.FieldItem(sFldName);
-            aGPExtField.ExtProperties.Load(root, "//Project/Database/Table/Field/Attribute", ref aGPExtField.Properties, true);
+            AGPExtField extField = extTable.FieldItem(sFldName);
+            extField.ExtProperties.Load(root, "//Project/Database/Table/Field/Attribute", ref extField.Properties, true);
             return true;
         }
 
@@ -831,8 +831,8 @@ namespace DORLERO
         {
             if (Project.AddScript(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key))
             {
-                AGPCustomScript aGPCustomScript = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
-                aGPCustomScript.ScriptCode = sCode;
+                AGPCustomScript script = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
+                script.ScriptCode = sCode;
                 return true;
             }
             return false;
@@ -842,8 +842,8 @@ namespace DORLERO
         {
             if (Project.ScriptExist(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key))
             {
-                AGPCustomScript aGPCustomScript = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
-                return aGPCustomScript.ScriptCode;
+                AGPCustomScript script = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
+                return script.ScriptCode;
             }
             return string.Empty;
         }
@@ -852,8 +852,8 @@ namespace DORLERO
         {
             if (Project.ScriptExist(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key))
             {
-                AGPCustomScript aGPCustomScript = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
-                aGPCustomScript.ScriptCode = sCode;
+                AGPCustomScript script = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
+                script.ScriptCode = sCode;
                 return true;
             }
             return false;
@@ -876,10 +876,10 @@ namespace DORLERO
 
         public string LoadCustomScriptCode(string sScriptType, string sCodeType, string sName, string sLanguage, string sCtrlID, string sL1Key, string sL2Key)
         {
-            AGPCustomScript aGPCustomScript = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
-            if (aGPCustomScript != null)
+            AGPCustomScript script = Project.ScriptItem(sScriptType, sCodeType, sName, sLanguage, sCtrlID, sL1Key, sL2Key);
+            if (script != null)
             {
-                return aGPCustomScript.ScriptCode;
+                return script.ScriptCode;
             }
             return string.Empty;
         }
