@@ -505,8 +505,7 @@ namespace DORLERO
 
 		public void SetFieldItem(object Index)
 		{
-			AGPField Dummy = FieldItem(Index);
-			Dummy = null;
+			FieldItem(Index);
 		}
 
 		public AGPField FieldSeq(int Index) //By Sequence
@@ -526,8 +525,7 @@ namespace DORLERO
 
 		public void SetFieldSeq(int Index) //By Sequence
 		{
-			AGPField Dummy = FieldSeq(Index);
-			Dummy = null;
+			FieldSeq(Index);
 		}
 
 		public bool AddField(string Name) // report false if field is not added
@@ -692,8 +690,7 @@ namespace DORLERO
 
 		public void SetChartItem(object Index)
 		{
-			AGPChart Dummy = ChartItem(Index);
-			Dummy = null;
+			ChartItem(Index);
 		}
 
 		public AGPChart ChartSeq(int Index) //By Sequence
@@ -713,8 +710,7 @@ namespace DORLERO
 
 		public void SetChartSeq(int Index) //By Sequence
 		{
-			AGPChart Dummy = ChartSeq(Index);
-			Dummy = null;
+			ChartSeq(Index);
 		}
 
 		public bool AddChart(string Name) // report false if chart is not added
@@ -812,7 +808,7 @@ namespace DORLERO
 		public void Load_ewDB(object Tbl)
 		{
 			ewsqlx2.ewSQLTable ewDBTable = (ewsqlx2.ewSQLTable)Tbl;
-			ewsqlx2.ewSQLFields ewDBFields = (ewsqlx2.ewSQLFields)ewDBTable.Fields;
+			ewsqlx2.ewSQLFields ewDBFields = ewDBTable.Fields;
 			_Fields.Clear();
 			for (int i = 0; i < ewDBFields.Count; i++)
 			{
@@ -1241,26 +1237,24 @@ namespace DORLERO
 		private void LoadDefault()
 		{
 			// Load default values from the registry settings (Table section)
-			RegistryKey rkCU = Registry.CurrentUser; //HKEY_CURRENT_USER
-			string sRegPath = common.reg_Section_Settings_Table;
-			RegistryKey rkCU_ST = rkCU.OpenSubKey(sRegPath);
+			RegistryKey rkCU_ST = Registry.CurrentUser.OpenSubKey(common.reg_Section_Settings_Table);
 			if (rkCU_ST != null)
 			{
 				foreach (string sName in rkCU_ST.GetValueNames())
 				{
 					object oValue = rkCU_ST.GetValue(sName);
-					PropertyInfo propType = GetType().GetProperty(sName);
-					if (propType != (PropertyInfo)null && propType.CanWrite)
+					PropertyInfo prop = GetType().GetProperty(sName);
+					if (prop != null && prop.CanWrite)
 					try
 					{
-						if (propType.PropertyType == typeof(bool))
-							propType.SetValue(this, Convert.ToBoolean(oValue), null);
-						else if (propType.PropertyType == typeof(int))
-							propType.SetValue(this, Convert.ToInt32(oValue), null);
-						else if (propType.PropertyType == typeof(Int64))
-							propType.SetValue(this, Convert.ToInt64(oValue), null);
+						if (prop.PropertyType == typeof(bool))
+							prop.SetValue(this, Convert.ToBoolean(oValue), null);
+						else if (prop.PropertyType == typeof(int))
+							prop.SetValue(this, Convert.ToInt32(oValue), null);
+						else if (prop.PropertyType == typeof(Int64))
+							prop.SetValue(this, Convert.ToInt64(oValue), null);
 						else
-							propType.SetValue(this, oValue, null);
+							prop.SetValue(this, oValue, null);
 					}
 					catch (Exception) { }
 				}
