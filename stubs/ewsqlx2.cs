@@ -234,7 +234,7 @@ namespace ewsqlx2
 				Required = !nullable && !autoIncrement, Caption = "", FieldTagValues = "",
 				IsEnum = kind == "MYSQL" && t.StartsWith("enum("), IsSet = kind == "MYSQL" && t.StartsWith("set(")
 			};
-			f.ADODataType = (int)AdoType(t);
+			f.ADODataType = AdoType(t);
 			f.AllowZeroLength = IsText(f.ADODataType);
 			f.NativeDataType = kind == "MYSQL" ? NativeType(t) : 0;
 			if (f.IsEnum || f.IsSet)
