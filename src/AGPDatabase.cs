@@ -823,18 +823,18 @@ namespace DORLERO
                 {
                     object oValue = rkCU_SD.GetValue(sName);
                     RegistryValueKind tValueKind = rkCU_SD.GetValueKind(sName);
-                    PropertyInfo propType = GetType().GetProperty(sName);
-                    if(propType != null) //ew200429
+                    PropertyInfo prop = GetType().GetProperty(sName);
+                    if(prop != null) //ew200429
                     try
                     {
-                        if (propType.PropertyType == typeof(bool))
-                            propType.SetValue(this, Convert.ToBoolean(oValue), null);
-                        else if (propType.PropertyType == typeof(int))
-                            propType.SetValue(this, Convert.ToInt32(oValue), null);
-                        else if (propType.PropertyType == typeof(Int64))
-                            propType.SetValue(this, Convert.ToInt64(oValue), null);
+                        if (prop.PropertyType == typeof(bool))
+                            prop.SetValue(this, Convert.ToBoolean(oValue), null);
+                        else if (prop.PropertyType == typeof(int))
+                            prop.SetValue(this, Convert.ToInt32(oValue), null);
+                        else if (prop.PropertyType == typeof(Int64))
+                            prop.SetValue(this, Convert.ToInt64(oValue), null);
                         else
-                            propType.SetValue(this, oValue, null); //ew220326
+                            prop.SetValue(this, oValue, null); //ew220326
                     }
                     catch (Exception) { }
                 }
