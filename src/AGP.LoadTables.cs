@@ -951,8 +951,8 @@ namespace DORLERO
                     XmlDocument doc = new XmlDocument();
                     doc.Load(fname);
                     XmlNode nodeprj = doc.DocumentElement;
-                    XmlNode nodetbl = nodeprj.SelectSingleNode("//Project/Database/Table/Chart");
-                    if (nodetbl != null)
+                    XmlNode nodeChart = nodeprj.SelectSingleNode("//Project/Database/Table/Chart");
+                    if (nodeChart != null)
                         AddExtendedChart(ext.Name, sTableName, sChartName, nodeprj);
                 }
                 catch
@@ -990,10 +990,10 @@ namespace DORLERO
                     XmlDocument doc = new XmlDocument();
                     doc.Load(fname);
                     XmlNode nodeprj = doc.DocumentElement;
-                    XmlNode nodetbl = nodeprj.SelectSingleNode("//Project/Database/Table/Chart");
+                    XmlNode nodeChart = nodeprj.SelectSingleNode("//Project/Database/Table/Chart");
                     // The extension's own project must already hold the table and the old chart;
                     // otherwise this extension is skipped.
-                    if (nodetbl != null && ext.PROJ.DB.TableExist(sTableName))
+                    if (nodeChart != null && ext.PROJ.DB.TableExist(sTableName))
                     {
                         AGPExtTable exttbl = ext.PROJ.DB.TableItem(sTableName);
                         if (exttbl.ChartExist(sOldChartName))
@@ -1054,8 +1054,8 @@ namespace DORLERO
                     XmlDocument doc = new XmlDocument();
                     doc.Load(fname);
                     XmlNode nodeprj = doc.DocumentElement;
-                    XmlNode nodetbl = nodeprj.SelectSingleNode("//Project/Database/Table/Field");
-                    if (nodetbl != null)
+                    XmlNode nodeField = nodeprj.SelectSingleNode("//Project/Database/Table/Field");
+                    if (nodeField != null)
                         AddExtendedField(ext.Name, sTableName, sFieldName, nodeprj);
                 }
                 catch
